@@ -1,0 +1,111 @@
+using System.Collections;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The background: the new one fades in over the old one (counts in ms), can loop-scroll or move
+/// from one position to another. The mask of the masked forms is drawn as a plain fade.
+/// </summary>
+public class Background : MonoBehaviour {
+	public Image image;
+	public Image nextImage;
+	public ShakeObject shakeObject;
+	private string bgName = string.Empty;
+	private Vector2 loopSpeed;
+	private Coroutine coroutine;
+
+	void Update () {
+		if (image.sprite == null || (loopSpeed.x == 0 && loopSpeed.y == 0)) {
+			return;
+		}
+		var p = image.rectTransform.anchoredPosition + loopSpeed * Time.deltaTime;
+		var size = image.sprite.rect.size;
+		image.rectTransform.anchoredPosition = new Vector2 (Mathf.Repeat (p.x, size.x), Mathf.Repeat (p.y, size.y));
+	}
+
+	public void DrawBG (string bg, int count) {
+		DrawBGWithScroll (bg, 0, 0, 0, 0, count, 0);
+	}
+
+	public void DrawBGWithMask (string bg, string mask, int styleOfMasking, int count) {
+		DrawBG (bg, count);
+	}
+
+	public void DrawBGWithLoop (string bg, int speedX, int speedY, int count) {
+		DrawBG (bg, count);
+		loopSpeed = new Vector2 (speedX, speedY);
+	}
+
+	public void DrawBGWithScroll (string bg, int initialX, int initialY, int targetX, int targetY, int fadeCount, int scrollCount) {
+		Stop ();
+		bgName = bg;
+		coroutine = StartCoroutine (Draw (ResourceManager.LoadSprite (bg), new Vector2 (initialX, initialY), new Vector2 (targetX, targetY), fadeCount / 1000f, scrollCount / 1000f));
+	}
+
+	IEnumerator Draw (Sprite sprite, Vector2 from, Vector2 to, float fadeTime, float scrollTime) {
+		nextImage.sprite = sprite;
+		nextImage.SetNativeSize ();
+		nextImage.rectTransform.anchoredPosition = from;
+		nextImage.color = Color.white.Alpha (0);
+		yield return nextImage.FadeAlpha (1, fadeTime);
+		SetImage (sprite, from);
+		for (float t = 0; t < scrollTime; t += Time.deltaTime) {
+			image.rectTransform.anchoredPosition = Vector2.Lerp (from, to, t / scrollTime);
+			yield return null;
+		}
+		image.rectTransform.anchoredPosition = to;
+	}
+
+	void SetImage (Sprite sprite, Vector2 position) {
+		image.sprite = sprite;
+		image.SetNativeSize ();
+		image.color = Color.white;
+		image.rectTransform.anchoredPosition = position;
+		nextImage.sprite = null;
+	}
+
+	void Stop () {
+		if (coroutine != null) {
+			StopCoroutine (coroutine);
+		}
+		loopSpeed = Vector2.zero;
+	}
+
+	public void FadeBG (int count) {
+		FadeBGWithMask (null, 0, count);
+	}
+
+	public void FadeBGWithMask (string mask, int styleOfMasking, int count) {
+		Stop ();
+		bgName = string.Empty;
+		nextImage.sprite = null;
+		coroutine = StartCoroutine (Fade (count / 1000f));
+	}
+
+	IEnumerator Fade (float time) {
+		yield return image.FadeAlpha (0, time);
+		image.sprite = null;
+	}
+
+	public void Release () {
+		Stop ();
+		bgName = string.Empty;
+		SetImage (null, Vector2.zero);
+	}
+
+	public void Save (BinaryWriter bw) {
+		bw.Write (bgName);
+		bw.Write (image.rectTransform.anchoredPosition.x);
+		bw.Write (image.rectTransform.anchoredPosition.y);
+		bw.Write (loopSpeed.x);
+		bw.Write (loopSpeed.y);
+	}
+
+	public void Load (BinaryReader br) {
+		Stop ();
+		bgName = br.ReadString ();
+		SetImage (ResourceManager.LoadSprite (bgName), new Vector2 (br.ReadSingle (), br.ReadSingle ()));
+		loopSpeed = new Vector2 (br.ReadSingle (), br.ReadSingle ());
+	}
+}

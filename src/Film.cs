@@ -1,0 +1,51 @@
+using System.Collections;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// A coloured film over the scene.
+/// </summary>
+public class Film : MonoBehaviour {
+	public Image image;
+	private Coroutine coroutine;
+
+	public void DrawFilm (Color color, float seconds) {
+		if (coroutine != null) {
+			StopCoroutine (coroutine);
+		}
+		coroutine = StartCoroutine (Draw (color, seconds));
+	}
+
+	IEnumerator Draw (Color color, float seconds) {
+		var from = image.color;
+		for (float t = 0; t < seconds; t += Time.deltaTime) {
+			image.color = Color.Lerp (from, color, t / seconds);
+			yield return null;
+		}
+		image.color = color;
+	}
+
+	public void FadeFilm (float seconds) {
+		DrawFilm (image.color.Alpha (0), seconds);
+	}
+
+	public void Blackout (float seconds) {
+		DrawFilm (Color.black, seconds);
+	}
+
+	public void Whiteout (float seconds) {
+		DrawFilm (Color.white, seconds);
+	}
+
+	public void Save (BinaryWriter bw) {
+		bw.Write (image.color.r);
+		bw.Write (image.color.g);
+		bw.Write (image.color.b);
+		bw.Write (image.color.a);
+	}
+
+	public void Load (BinaryReader br) {
+		DrawFilm (new Color (br.ReadSingle (), br.ReadSingle (), br.ReadSingle (), br.ReadSingle ()), 0);
+	}
+}

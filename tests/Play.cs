@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// Starts the game as the program does, with a new save folder unless one is given.
+public static class Play
+{
+	public static string Start(string dataDir = null, string scene = "Startup") {
+		EngineHost.Reset();
+		EngineHost.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+		dataDir = dataDir ?? Directory.CreateTempSubdirectory("game").FullName;
+		Application.persistentDataPath = dataDir;
+		Debug.isDebugBuild = true;
+		Scenes.Register();
+		UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+		EngineHost.Frame();
+		return dataDir;
+	}
+
+	/// Starts and waits for the title.
+	public static string Title(string dataDir = null) {
+		dataDir = Start(dataDir);
+		Run(14);
+		Assert.Contains("Start: \"Start\" [button]", EngineHost.Look());
+		return dataDir;
+	}
+
+	public static void Run(float seconds) {
+		EngineHost.Run(seconds);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	public static void Tap(string name) {
+		Assert.True(EngineHost.Tap(name), "nothing to tap: " + name);
+		Run(0.1f);
+	}
+
+	public static T Find<T>() where T : UnityEngine.Object {
+		return UnityEngine.Object.FindObjectsOfType<T>()[0];
+	}
+}
