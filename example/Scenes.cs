@@ -69,7 +69,7 @@ public static class Scenes
 
 	// ===== scenes =====
 
-	static void Startup() {
+	public static void Startup() {
 		var startup = Make<StartupController>("Startup", null, 1280, 720);
 		startup.fadeLogos = new CanvasGroup[2];
 		for (int i = 0; i < 2; i++) {
@@ -78,7 +78,7 @@ public static class Scenes
 		}
 	}
 
-	static void Manager() {
+	public static void Manager() {
 		var sound = Make<SoundManager>("SoundManager", null);
 		AudioSource[] Sources(string name, int n) {
 			var sources = new AudioSource[n];
@@ -103,7 +103,7 @@ public static class Scenes
 		Btn("No", dialogGroup.transform, 150, -60, dialog.OnPressNo);
 	}
 
-	static void Title() {
+	public static void Title() {
 		var title = Make<TitleController>("Title", null, 1280, 720);
 		var t = title.transform;
 		title.titleImage = Img("TitleImage", t, "title/title", 1280, 720);
@@ -213,7 +213,7 @@ public static class Scenes
 		window.scrollRect.content = Rect("Content", window.scrollRect.transform, 1100, 600);
 		var ids = new[] { "message_speed", "auto_message_speed", "auto_forwarding_speed", "already_color_r", "already_color_g", "already_color_b", "message_window_a", "master_volume", "bgm_volume", "se_volume" };
 		for (int i = 0; i < ids.Length; i++) {
-			var go = Make(ids[i], window.scrollRect.content, 400, 50, 100, 270 - i * 54);
+			var go = Make(ids[i], window.scrollRect.content, 400, 50, 100, -27 - i * 54);
 			var item = go.AddComponent<ConfigItem>();
 			item.id = ids[i];
 			item.slider = go.AddComponent<ActiveToggleSlider>();
@@ -226,12 +226,12 @@ public static class Scenes
 				item.toggle.onValueChanged.AddListener(item.OnChangeToggleValue);
 			}
 		}
-		window.alreadyReadColor = Img("ReadColour", window.scrollRect.content, null, 100, 50, 450, 270 - 4 * 54);
-		Btn("Initialize", window.scrollRect.content, 0, -290, window.OnPressInitialize);
+		window.alreadyReadColor = Img("ReadColour", window.scrollRect.content, null, 100, 50, 450, -27 - 4 * 54);
+		Btn("Initialize", window.scrollRect.content, 0, -570, window.OnPressInitialize);
 		return window;
 	}
 
-	static void GameMain() {
+	public static void GameMain() {
 		var game = Make<GameMainContoller>("GameMain", null, 1280, 720);
 		var g = game.transform;
 		game.scriptController = game.gameObject.AddComponent<ScriptController>();

@@ -55,7 +55,12 @@ public static class Utility {
 			if (line.startCharIdx == 0) {
 				break;
 			}
-			text = text.Insert (line.startCharIdx - 1, "\n");
+			// 前の文字も禁則文字なら、さらに前から改行する
+			int position = line.startCharIdx - 1;
+			while (position > 1 && kinsokuChars.IndexOf (text [position]) >= 0) {
+				position--;
+			}
+			text = text.Insert (position, "\n");
 		}
 		return text;
 	}
