@@ -248,6 +248,7 @@ public static class Scenes
 		game.background.shakeObject = game.background.gameObject.AddComponent<ShakeObject>();
 		game.background.image = Img("BG", game.background.transform, null);
 		game.background.nextImage = Img("NextBG", game.background.transform, null);
+		game.background.image.color = game.background.nextImage.color = Color.clear;
 		game.spriteObjects = new SpriteObject[4];
 		for (int i = 0; i < 4; i++) {
 			var sprite = game.spriteObjects[i] = Make<SpriteObject>("Sprite" + (i + 1), stage, 400, 600);
@@ -261,6 +262,7 @@ public static class Scenes
 		for (int i = 0; i < 2; i++) {
 			var animation = game.animationObjects[i] = Make<AnimationObject>("Animation" + (i + 1), stage, 200, 200);
 			animation.image = animation.gameObject.AddComponent<Image>();
+			animation.image.enabled = false;
 		}
 		game.film = Make<Film>("Film", g, 1280, 720);
 		game.film.image = game.film.gameObject.AddComponent<Image>();

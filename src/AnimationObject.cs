@@ -22,6 +22,7 @@ public class AnimationObject : MonoBehaviour {
 			return;
 		}
 		IsEnable = true;
+		image.enabled = true;
 		transform.localPosition = new Vector3 (positionX, positionY, positionZ);
 		transform.localEulerAngles = new Vector3 (0, 0, angle);
 		transform.localScale = new Vector3 (invert ? -1 : 1, 1, 1);
@@ -41,6 +42,6 @@ public class AnimationObject : MonoBehaviour {
 			StopCoroutine (coroutine);
 		}
 		IsEnable = false;
-		image.sprite = null;
+		image.enabled = false;
 	}
 }

@@ -60,9 +60,9 @@ public class Background : MonoBehaviour {
 	void SetImage (Sprite sprite, Vector2 position) {
 		image.sprite = sprite;
 		image.SetNativeSize ();
-		image.color = Color.white;
+		image.color = Color.white.Alpha (sprite == null ? 0 : 1);
 		image.rectTransform.anchoredPosition = position;
-		nextImage.sprite = null;
+		nextImage.color = Color.white.Alpha (0);
 	}
 
 	void Stop () {
@@ -79,7 +79,7 @@ public class Background : MonoBehaviour {
 	public void FadeBGWithMask (string mask, int styleOfMasking, int count) {
 		Stop ();
 		bgName = string.Empty;
-		nextImage.sprite = null;
+		nextImage.color = Color.white.Alpha (0);
 		coroutine = StartCoroutine (Fade (count / 1000f));
 	}
 

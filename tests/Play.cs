@@ -42,3 +42,26 @@ public static class Play
 		return UnityEngine.Object.FindObjectsOfType<T>()[0];
 	}
 }
+
+public static class Game
+{
+	/// From the title, Start (answering No to a resume question), then a second of play.
+	public static GameMainContoller Start(string dataDir = null) {
+		Play.Title(dataDir);
+		Play.Tap("Start");
+		if (EngineHost.Find("No") != null) Play.Tap("No");
+		Play.Run(1);
+		return Play.Find<GameMainContoller>();
+	}
+
+	public static string Message { get { return Play.Find<MessageWindow>().messageText.text; } }
+
+	/// Taps the main window until the message is the text.
+	public static void TapUntil(string text) {
+		for (int i = 0; i < 40 && Message != text; i++) {
+			Play.Tap("MainWindow");
+			Play.Run(1);
+		}
+		Assert.Equal(text, Message);
+	}
+}

@@ -150,12 +150,16 @@ namespace UnityEngine
 			foreach (var c in g.components) {
 				if (c is Behaviour b && !b.enabled) continue;
 				float alpha = c is Graphic gr ? gr.color.a * gr.rendererAlpha : 1;
+				if (alpha <= 0) continue;
 				string a = alpha < 1 ? string.Format(" alpha {0:0.00}", alpha) : "";
 				if (c is Image image && image.sprite != null) parts.Add("[image " + image.sprite.name + a + "]");
-				else if (c is Image plain && alpha > 0)
+				else if (c is Image plain)
 					parts.Add(string.Format("[colour {0:0.00} {1:0.00} {2:0.00}{3}]", plain.color.r, plain.color.g, plain.color.b, a));
 				else if (c is RawImage raw && raw.texture != null) parts.Add("[image " + raw.texture.name + a + "]");
-				else if (c is Text text && text.text.Length > 0) parts.Add("\"" + text.text.Replace("\n", "\\n") + "\"" + a);
+				else if (c is Text text && text.text.Length > 0) {
+					var colour = text.color.r + text.color.g + text.color.b < 3 ? string.Format(" colour {0:0.00} {1:0.00} {2:0.00}", text.color.r, text.color.g, text.color.b) : "";
+					parts.Add("\"" + text.text.Replace("\n", "\\n") + "\"" + colour + a);
+				}
 				else if (c is Toggle toggle) parts.Add("[toggle " + (toggle.isOn ? "on" : "off") + (toggle.IsInteractable() ? "" : ", can't press") + "]");
 				else if (c is Slider slider) parts.Add(string.Format("[slider {0:0.##} of {1:0.##}{2}]", slider.value, slider.maxValue, slider.IsInteractable() ? "" : ", can't press"));
 				else if (c is CanvasGroup group && group.alpha < 1) parts.Add(string.Format("[alpha {0:0.00}]", group.alpha));

@@ -1,0 +1,149 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using pvm;
+using UnityEngine;
+using Xunit;
+
+public class GameTests
+{
+	[Fact]
+	public void ScenarioTypesTextAndATapCompletesThenGoesOn() {
+		Game.Start();
+		ConfigManager.Instance.messageSpeed = 0;
+		Game.TapUntil("朝。カーテンの隙間から光が差し込んでいる。");
+		Play.Tap("MainWindow");
+		Play.Run(0.5f);
+		Assert.StartsWith("おは", Game.Message);
+		Assert.True(Game.Message.Length < 8);
+		Assert.DoesNotContain("WaitIcon", EngineHost.Look());
+		Play.Tap("MainWindow");
+		Assert.Equal("おはよう！\n今日はいい天気だね…", Game.Message);
+		Assert.Contains("WaitIcon", EngineHost.Look());
+		Play.Tap("MainWindow");
+		Play.Run(3);
+		Assert.Equal("おはよう！\n今日はいい天気だね…どこかへ出かけようか。", Game.Message);
+		Assert.Contains("Base: [image chara/yuki]", EngineHost.Look());
+		Assert.Contains("sound BGM0: sound/daily_loop", EngineHost.Look());
+	}
+
+	[Fact]
+	public void ReadTextIsMarkedAndSkipStopsAtUnreadTextAfterTheChoice() {
+		var dir = Play.Title();
+		Game.Start(dir);
+		Game.TapUntil("ねえ、どっちに行く？");
+		Play.Tap("MainWindow");
+		Play.Tap("公園");
+		Play.Run(2);
+		Assert.Equal("やあ、二人とも。", Game.Message);
+
+		var game = Game.Start(dir);
+		Assert.Contains("colour 0.60 0.80 1.00", EngineHost.Look());
+		Play.Tap("Skip");
+		Play.Run(3);
+		Assert.Contains("Choice2: \"商店街\" [button]", EngineHost.Look());
+		Assert.True(game.skipToggle.isOn);
+		Play.Tap("商店街");
+		Play.Run(3);
+		Assert.Equal("商店街はにぎやかだ。", Game.Message);
+		Assert.False(game.skipToggle.isOn);
+		Assert.DoesNotContain("colour 0.60", EngineHost.Look());
+	}
+
+	[Fact]
+	public void AutoPlaysToTheEndWhichSetsTheClearFlagAndReturnsToTheTitle() {
+		var game = Game.Start();
+		ConfigManager.Instance.messageSpeed = ConfigManager.Instance.autoModeMessageSpeed = 1;
+		Play.Tap("Auto");
+		Play.Run(20);
+		Play.Tap("公園");
+		for (int i = 0; i < 60 && game.scriptController.GetCurrentSceneName() != "movie"; i++) Play.Run(1);
+		Assert.Contains("MovieScriptWindow: [button]", EngineHost.Look());
+		Assert.DoesNotContain("QuickSave", EngineHost.Look());
+		Play.Tap("MovieScriptWindow");
+		Play.Run(2);
+		Assert.Equal("main", game.scriptController.GetCurrentSceneName());
+		Assert.False(FlagManager.Instance.GetGlobalFlag(100));
+		Play.Tap("Auto");
+		Play.Run(30);
+		Assert.True(FlagManager.Instance.GetGlobalFlag(100));
+		Assert.Contains("Gallery: \"Gallery\" [button]", EngineHost.Look());
+		Assert.Null(SaveDataManager.Instance.GetSaveData(-1));
+	}
+
+	[Fact]
+	public void LongPressPausesAndATapResumes() {
+		Game.Start();
+		EngineHost.Hold("MainWindow");
+		Play.Run(1);
+		Assert.Equal(0, Time.timeScale);
+		Assert.DoesNotContain("Menu", EngineHost.Look());
+		var message = Game.Message;
+		Play.Tap("MainWindow");
+		Assert.Equal(1, Time.timeScale);
+		Assert.Equal(message, Game.Message);
+	}
+
+	class Recorder : PVMExternalFunction
+	{
+		public StringBuilder calls = new StringBuilder();
+		public void executeExternalFunction(Pvm vm, int id) {
+			calls.Append(id + ":" + string.Join("|", vm.Arguments) + "@" + vm.LineNumber + ";");
+			if (id == 1) vm.Jump((string)vm.Arguments[0]);
+		}
+	}
+
+	[Fact]
+	public void PvmReadsArgumentsAndJumpsToLabels() {
+		var source = "; comment\nA 12, \"a, b\", true, *x\n\nB *end\nA -3\n*end\nA \"\"\n";
+		var vm = new Pvm("test", source, name => name == "A" ? 0 : 1);
+		var recorder = new Recorder();
+		while (vm.Step(recorder)) { }
+		Assert.Equal("0:12|a, b|True|*x@2;1:*end@4;0:@7;", recorder.calls.ToString());
+		Assert.Throws<InvalidDataException>(() => new Pvm("bad", "A \"open", n => 0));
+		Assert.Throws<InvalidDataException>(() => vm.Jump("*none"));
+	}
+
+	[Fact]
+	public void WaitsForceSkippableAndSe() {
+		Play.Title();
+		var wait = new GameObject().AddComponent<WaitController>();
+		wait.SetForceWait(1);
+		wait.SetSkippableWait(1);
+		wait.OnPressNext();
+		Assert.True(wait.IsForceWait());
+		Assert.False(wait.IsSkippableWait());
+		Play.Run(1.1f);
+		Assert.False(wait.IsForceWait());
+		SoundManager.Instance.PlaySE(3, "door", 128, 64);
+		wait.SetSePlayingWait(3);
+		Assert.True(wait.IsEnableProcess);
+		Play.Run(0.6f);
+		Assert.False(wait.IsEnableProcess);
+	}
+
+	[Fact]
+	public void SaveAndLoadRestoreTheStage() {
+		var game = Game.Start();
+		game.DrawBG("bg/park", 0);
+		game.DrawSprite(5, "chara/yuki_angry", 100, 0, 0, 0, 0, 0, 128, 0, 0);
+		game.DrawFilm(0, 0, 255, 128, 0);
+		game.EnlargeScreen(0, 0, 200, 0);
+		game.SetSelectItem("A");
+		game.ShowSelect();
+		Play.Run(0.5f);
+		var look = EngineHost.Look();
+		Assert.Contains("Base: [image chara/yuki]", look);
+		Assert.Contains("Decal: [image chara/yuki_angry]", look);
+		var stream = new MemoryStream();
+		game.Save(new BinaryWriter(stream));
+
+		game = Game.Start();
+		game.Load(new BinaryReader(new MemoryStream(stream.ToArray())));
+		Play.Run(0.5f);
+		var restored = EngineHost.Look();
+		foreach (var part in new[] { "BG: [image bg/park]", "Sprite1: [alpha 0.50]", "Decal: [image chara/yuki_angry]", "Film: [colour 0.00 0.00 1.00 alpha 0.50]", "Choice1: \"A\"" })
+			Assert.Contains(part, restored);
+		Assert.Equal(2, game.spriteCanvas.transform.localScale.x);
+	}
+}
