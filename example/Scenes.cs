@@ -327,6 +327,11 @@ public static class Scenes
 		game.saveWindow = SaveWindow(pages, false, game.OnPressSaveItem, game.OnLongPressSaveItem);
 		game.loadWindow = SaveWindow(pages, true, game.OnPressLoadItem, game.OnLongPressSaveItem);
 		game.configWindow = Config(pages);
+		var headers = new[] { "LOG", "SAVE", "LOAD", "CONFIG" };
+		foreach (var page in new Component[] { game.logWindow, game.saveWindow, game.loadWindow, game.configWindow }) {
+			Label("Header", page.transform, headers[0], 0, 320, 200);
+			headers = headers[1..];
+		}
 		game.scrollMenu.items.AddRange(new[] { game.mainWindowTransform, game.logWindow.rectTransform, game.saveWindow.rectTransform, game.loadWindow.rectTransform, game.configWindow.rectTransform });
 
 		// over the pages: choices, the movie script's skip, the menu

@@ -76,7 +76,7 @@ public class SaveWindow : MonoBehaviour, IInfiniteScrollSetup {
 	public void ResetPress()
 	{
 		foreach (var item in scroll.itemList) {
-			var saveItem = item.GetComponentInChildren<SaveItem>();
+			var saveItem = item.GetComponentInChildren<SaveItem>(true);
 			saveItem.ResetPress();
 		}
 	}

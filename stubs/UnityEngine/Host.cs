@@ -118,19 +118,13 @@ namespace UnityEngine
 			return p;
 		}
 
-		/// Active, on the screen, and every CanvasGroup above it with alpha above 0.
-		static bool Visible(GameObject g) {
-			if (!g.activeInHierarchy) return false;
+		static bool OnScreen(GameObject g) {
 			var p = Position(g.transform);
 			var size = ((RectTransform)g.transform).sizeDelta;
-			if (Mathf.Abs(p.x) - size.x / 2 >= ScreenSize.x / 2 || Mathf.Abs(p.y) - size.y / 2 >= ScreenSize.y / 2) return false;
-			for (var t = g.transform; t != null; t = t.parent) {
-				var group = t.GetComponent<CanvasGroup>();
-				if (group != null && group.alpha <= 0) return false;
-			}
-			return true;
+			return Mathf.Abs(p.x) - size.x / 2 < ScreenSize.x / 2 && Mathf.Abs(p.y) - size.y / 2 < ScreenSize.y / 2;
 		}
 
+		/// Active, on the screen, and every CanvasGroup above it with alpha above 0.
 		static IEnumerable<GameObject> VisibleObjects() {
 			var list = new List<GameObject>();
 			foreach (var root in Roots()) Walk(root, list);
@@ -138,8 +132,9 @@ namespace UnityEngine
 		}
 
 		static void Walk(GameObject g, List<GameObject> list) {
-			if (!Visible(g)) return;
-			list.Add(g);
+			var group = g.GetComponent<CanvasGroup>();
+			if (!g.activeInHierarchy || group != null && group.alpha <= 0) return;
+			if (OnScreen(g)) list.Add(g);
 			foreach (Transform child in g.transform) Walk(child.gameObject, list);
 		}
 
