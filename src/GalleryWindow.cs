@@ -17,10 +17,12 @@ public class GalleryWindow : MonoBehaviour {
 		foreach (var item in scrollRect.content.GetComponentsInChildren<GalleryItem> ()) {
 			Destroy (item.gameObject);
 		}
-		foreach (var line in ResourceManager.LoadExData ("gallery")) {
+		var lines = ResourceManager.LoadExData ("gallery");
+		for (int i = 0; i < lines.Length; i++) {
 			var item = Instantiate (itemPrototype, scrollRect.content);
+			item.name = "Gallery" + (i + 1);
 			item.gameObject.SetActive (true);
-			item.Initialize (line.Split (','), noFlagSprite);
+			item.Initialize (lines [i].Split (','), noFlagSprite);
 		}
 		scrollRect.verticalNormalizedPosition = 1;
 	}

@@ -15,10 +15,12 @@ public class ReplayWindow : MonoBehaviour {
 		foreach (var item in scrollRect.content.GetComponentsInChildren<ReplayItem> ()) {
 			Destroy (item.gameObject);
 		}
-		foreach (var line in ResourceManager.LoadExData ("replay")) {
+		var lines = ResourceManager.LoadExData ("replay");
+		for (int i = 0; i < lines.Length; i++) {
 			var item = Instantiate (itemPrototype, scrollRect.content);
+			item.name = "Replay" + (i + 1);
 			item.gameObject.SetActive (true);
-			item.Initialize (line.Split (','), noFlagSprite);
+			item.Initialize (lines [i].Split (','), noFlagSprite);
 		}
 		scrollRect.verticalNormalizedPosition = 1;
 	}

@@ -143,11 +143,12 @@ namespace UnityEngine
 		static string Describe(GameObject g) {
 			var parts = new List<string>();
 			foreach (var c in g.components) {
-				if (c is Behaviour b && !b.enabled) continue;
+				if (c is Graphic g0 && !g0.enabled) continue;
 				float alpha = c is Graphic gr ? gr.color.a * gr.rendererAlpha : 1;
 				if (alpha <= 0) continue;
 				string a = alpha < 1 ? string.Format(" alpha {0:0.00}", alpha) : "";
-				if (c is Image image && image.sprite != null) parts.Add("[image " + image.sprite.name + a + "]");
+				var at = g.transform.localPosition.x != 0 || g.transform.localPosition.y != 0 ? string.Format(" at {0:0} {1:0}", g.transform.localPosition.x, g.transform.localPosition.y) : "";
+				if (c is Image image && image.sprite != null) parts.Add("[image " + image.sprite.name + at + a + "]");
 				else if (c is Image plain)
 					parts.Add(string.Format("[colour {0:0.00} {1:0.00} {2:0.00}{3}]", plain.color.r, plain.color.g, plain.color.b, a));
 				else if (c is RawImage raw && raw.texture != null) parts.Add("[image " + raw.texture.name + a + "]");
