@@ -16,83 +16,75 @@ namespace UnityEngine
 		[NonSerialized] string objectName;
 		[NonSerialized] internal bool destroyed;
 		public string name {
-			get { return this is Component c ? c.gameObject.name : objectName; }
+			get => this is Component c ? c.gameObject.name : objectName;
 			set { if (this is Component c) c.gameObject.name = value; else objectName = value; }
 		}
-		public static implicit operator bool(Object o) { return !ReferenceEquals(o, null) && !o.destroyed; }
+		public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
 
-		public static void DontDestroyOnLoad(Object o) { Root(o).scene = EngineHost.DontDestroyScene; }
-		static GameObject Root(Object o) {
-			var t = o is Component c ? c.transform : ((GameObject)o).transform;
+		public static void DontDestroyOnLoad(Object o) {
+			var t = ((GameObject)o).transform;
 			while (t.parent != null) t = t.parent;
-			return t.gameObject;
+			t.gameObject.scene = EngineHost.DontDestroyScene;
 		}
 
 		public static void Destroy(Object o) {
-			if (!o) return;
 			if (o is GameObject g) {
 				g.transform.SetParent(null);
 				foreach (var t in g.GetComponentsInChildren<Transform>(true)) {
-					foreach (var c in t.gameObject.components) {
-						(c as MonoBehaviour)?.StopAllCoroutines();
-						EngineHost.components.Remove(c);
-						c.destroyed = true;
-					}
+					foreach (var c in t.gameObject.components) Forget(c);
 					t.gameObject.destroyed = true;
 					EngineHost.objects.Remove(t.gameObject);
 				}
 			} else if (o is Component c) {
-				(c as MonoBehaviour)?.StopAllCoroutines();
+				Forget(c);
 				c.gameObject.components.Remove(c);
-				EngineHost.components.Remove(c);
 			}
-			o.destroyed = true;
 		}
 
-		public static T[] FindObjectsOfType<T>() where T : Object {
-			return EngineHost.components.Where(c => c.gameObject.activeInHierarchy).OfType<T>().ToArray();
+		static void Forget(Component c) {
+			(c as MonoBehaviour)?.StopAllCoroutines();
+			EngineHost.components.Remove(c);
+			c.destroyed = true;
 		}
 
+		public static T[] FindObjectsOfType<T>() where T : Object => EngineHost.components.Where(c => c.gameObject.activeInHierarchy).OfType<T>().ToArray();
+
+		/// Copies the object tree; references and event listeners into the tree point at the copies.
 		public static T Instantiate<T>(T original, Transform parent) where T : Object {
 			var map = new Dictionary<Object, Object>();
-			var source = original is Component oc ? oc.gameObject : (GameObject)(Object)original;
 			EngineHost.building++;
-			var copy = Clone(source, parent, map);
+			Clone(((Component)(Object)original).gameObject, parent, map);
 			foreach (var pair in map.ToArray())
 				if (pair.Key is Component) CopyFields(pair.Key, pair.Value, map);
 			EngineHost.EndBuild();
 			return (T)map[original];
 		}
 
-		static GameObject Clone(GameObject source, Transform parent, Dictionary<Object, Object> map) {
-			var g = new GameObject(source.name);
-			g.active = source.active;
+		static void Clone(GameObject source, Transform parent, Dictionary<Object, Object> map) {
+			var g = new GameObject(source.name) { active = source.active };
 			g.transform.SetParent(parent);
 			map[source] = g;
 			map[source.transform] = g.transform;
 			foreach (var c in source.components.Skip(1)) map[c] = g.AddComponent(c.GetType());
-			foreach (Transform child in source.transform.children) Clone(child.gameObject, g.transform, map);
-			return g;
+			foreach (Transform child in source.transform) Clone(child.gameObject, g.transform, map);
 		}
 
+		/// Unity's rule: public and [SerializeField] fields of the game's types; the stand-in's own state.
 		static void CopyFields(Object from, Object to, Dictionary<Object, Object> map) {
 			for (var type = from.GetType(); type != typeof(Object); type = type.BaseType)
-				foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (f.IsNotSerialized) continue;
-					if (type.Assembly != typeof(Object).Assembly && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-					f.SetValue(to, Remap(f.GetValue(from), map));
-				}
+				foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (!f.Attributes.HasFlag(FieldAttributes.NotSerialized) && (type.Assembly == typeof(Object).Assembly || f.IsPublic || f.IsDefined(typeof(SerializeField))))
+						f.SetValue(to, Remap(f.GetValue(from), map));
 		}
 
 		static object Remap(object value, Dictionary<Object, Object> map) {
 			if (value is Object o) return map.TryGetValue(o, out var m) ? m : o;
-			if (value is Array a && typeof(Object).IsAssignableFrom(a.GetType().GetElementType())) {
-				var copy = (Array)a.Clone();
-				for (int i = 0; i < a.Length; i++) copy.SetValue(Remap(a.GetValue(i), map), i);
+			if (value is Object[] a) {
+				var copy = (Object[])a.Clone();
+				for (int i = 0; i < a.Length; i++) copy[i] = (Object)Remap(a[i], map);
 				return copy;
 			}
-			if (value is Events.UnityEventBase e) return e.Rebind(map);
-			return value;
+			return value is Events.UnityEventBase e ? e.Rebind(map) : value;
 		}
 	}
 
@@ -109,20 +101,18 @@ namespace UnityEngine
 			AddComponent(typeof(RectTransform));
 		}
 
-		public Transform transform { get { return (Transform)components[0]; } }
-		public bool activeSelf { get { return active; } }
-		public bool activeInHierarchy { get { return active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
+		public Transform transform => (Transform)components[0];
+		public bool activeInHierarchy => active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
 		public void SetActive(bool value) {
 			if (active == value) return;
 			active = value;
-			foreach (var b in GetComponentsInChildren<MonoBehaviour>(true)) {
-				if (!b.gameObject.activeInHierarchy) b.StopAllCoroutines();
-				else EngineHost.Awaken(b);
-			}
+			foreach (var b in GetComponentsInChildren<MonoBehaviour>(true))
+				if (value) EngineHost.Awaken(b);
+				else b.StopAllCoroutines();
 		}
 
-		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type type) {
 			var c = (Component)Activator.CreateInstance(type);
 			c.owner = this;
@@ -132,17 +122,15 @@ namespace UnityEngine
 			return c;
 		}
 
-		public T GetComponent<T>() { return components.OfType<T>().FirstOrDefault(); }
-		public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
+		public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+		public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
 			if (!includeInactive && !activeInHierarchy) return new T[0];
 			return components.OfType<T>().Concat(transform.children.SelectMany(c => c.gameObject.GetComponentsInChildren<T>(includeInactive))).ToArray();
 		}
 		public T GetComponentInParent<T>() {
-			for (var t = transform; t != null; t = t.parent) {
-				var c = t.gameObject.GetComponent<T>();
-				if (c != null) return c;
-			}
+			for (var t = transform; t != null; t = t.parent)
+				if (t.GetComponent<T>() is T c) return c;
 			return default(T);
 		}
 	}
@@ -150,18 +138,18 @@ namespace UnityEngine
 	public class Component : Object
 	{
 		[NonSerialized] internal GameObject owner;
-		public GameObject gameObject { get { return owner; } }
-		public Transform transform { get { return owner.transform; } }
-		public T GetComponent<T>() { return owner.GetComponent<T>(); }
-		public T GetComponentInChildren<T>(bool includeInactive = false) { return owner.GetComponentInChildren<T>(includeInactive); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
+		public GameObject gameObject => owner;
+		public Transform transform => owner.transform;
+		public T GetComponent<T>() => owner.GetComponent<T>();
+		public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
+		public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
 	}
 
 	public class Behaviour : Component
 	{
 		public bool enabled = true;
-		public bool isActiveAndEnabled { get { return enabled && gameObject.activeInHierarchy; } }
+		public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -173,7 +161,8 @@ namespace UnityEngine
 				Console.Error.WriteLine("Coroutine couldn't be started because " + name + " is inactive");
 				return null;
 			}
-			var c = new Coroutine(this, routine);
+			var c = new Coroutine { owner = this };
+			c.stack.Push(routine);
 			EngineHost.coroutines.Add(c);
 			c.Step();
 			return c;
@@ -184,65 +173,56 @@ namespace UnityEngine
 
 	public class Transform : Component, IEnumerable
 	{
-		[NonSerialized] internal Transform parentTransform;
 		[NonSerialized] internal List<Transform> children = new List<Transform>();
+		[NonSerialized] Transform parentTransform;
 		public Vector3 localPosition;
 		public Vector3 localScale = Vector3.one;
 		public Vector3 localEulerAngles;
 
-		public Transform parent { get { return parentTransform; } set { SetParent(value); } }
-		public void SetParent(Transform p, bool worldPositionStays = false) {
+		public Transform parent { get => parentTransform; set => SetParent(value); }
+		public void SetParent(Transform p) {
 			parentTransform?.children.Remove(this);
 			parentTransform = p;
 			p?.children.Add(this);
 		}
-		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int index) { return children[index]; }
-		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
+		public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 	}
 
 	public class RectTransform : Transform
 	{
 		public Vector2 sizeDelta;
 		public Vector2 anchoredPosition {
-			get { return new Vector2(localPosition.x, localPosition.y); }
-			set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
+			get => localPosition;
+			set => localPosition = new Vector3(value.x, value.y, localPosition.z);
 		}
-		public Rect rect { get { return new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y); } }
+		public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
 	}
 
 	public class YieldInstruction { }
 
+	/// Runs as Unity does: to the first yield at once; a nested wait that is already over goes on in the same frame.
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
 		internal bool done;
-		readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		Func<bool> wait;
-
-		internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
 
 		internal void Step() {
 			try {
 				while (!done) {
-					if (wait != null) {
-						if (!wait()) return;
-						wait = null;
-					}
+					if (wait != null && !wait()) return;
+					wait = null;
 					if (stack.Count == 0) { done = true; return; }
 					var e = stack.Peek();
 					if (!e.MoveNext()) { stack.Pop(); continue; }
-					var y = e.Current;
 					int frame = Time.frameCount;
-					if (y is IEnumerator nested) stack.Push(nested);
-					else if (y is Coroutine c) wait = () => c.done;
-					else if (y is AsyncOperation op) wait = () => op.isDone;
-					else if (y is WaitForSeconds w) {
-						float end = Time.time + w.seconds;
+					float end = e.Current is WaitForSeconds w ? Time.time + w.seconds : 0;
+					if (e.Current is IEnumerator nested) stack.Push(nested);
+					else if (e.Current is Coroutine c) wait = () => c.done;
+					else if (e.Current is AsyncOperation op) wait = () => op.isDone;
+					else {
 						wait = () => Time.frameCount > frame && Time.time >= end;
-						return;
-					} else {
-						wait = () => Time.frameCount > frame;
 						return;
 					}
 				}
@@ -262,8 +242,8 @@ namespace UnityEngine
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
 		public abstract bool keepWaiting { get; }
-		public object Current { get { return null; } }
-		public bool MoveNext() { return keepWaiting; }
+		public object Current => null;
+		public bool MoveNext() => keepWaiting;
 		public void Reset() { }
 	}
 
@@ -271,21 +251,21 @@ namespace UnityEngine
 	{
 		readonly float end;
 		public WaitForSecondsRealtime(float time) { end = Time.unscaledTime + time; }
-		public override bool keepWaiting { get { return Time.unscaledTime < end; } }
+		public override bool keepWaiting => Time.unscaledTime < end;
 	}
 
 	public sealed class WaitUntil : CustomYieldInstruction
 	{
 		readonly Func<bool> predicate;
 		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return !predicate(); } }
+		public override bool keepWaiting => !predicate();
 	}
 
 	public sealed class WaitWhile : CustomYieldInstruction
 	{
 		readonly Func<bool> predicate;
 		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return predicate(); } }
+		public override bool keepWaiting => predicate();
 	}
 
 	public class AsyncOperation : YieldInstruction
@@ -305,7 +285,7 @@ namespace UnityEngine
 
 	public static class AudioSettings
 	{
-		public static double dspTime { get { return Time.unscaledTime; } }
+		public static double dspTime => Time.unscaledTime;
 	}
 }
 
@@ -313,29 +293,28 @@ namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode { Single, Additive }
 
+	/// Scenes are built by the builders the host registers, at the start of the next frame.
 	public static class SceneManager
 	{
-		public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { LoadSceneAsync(sceneName, mode); }
+		public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 
-		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) {
-			var op = new AsyncOperation();
-			EngineHost.pending.Add(() => {
-				if (mode == LoadSceneMode.Single) {
-					foreach (var g in EngineHost.Roots().Where(g => g.scene != EngineHost.DontDestroyScene)) Object.Destroy(g);
-					EngineHost.activeScene = sceneName;
-				}
-				EngineHost.Build(sceneName);
-				op.isDone = true;
-			});
-			return op;
+		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Later(op => {
+			if (mode == LoadSceneMode.Single) {
+				Unload(g => g.scene != EngineHost.DontDestroyScene);
+				EngineHost.activeScene = sceneName;
+			}
+			EngineHost.Build(sceneName);
+		});
+
+		public static AsyncOperation UnloadSceneAsync(string sceneName) => Later(op => Unload(g => g.scene == sceneName));
+
+		static void Unload(Func<GameObject, bool> which) {
+			foreach (var g in EngineHost.Roots().Where(which)) Object.Destroy(g);
 		}
 
-		public static AsyncOperation UnloadSceneAsync(string sceneName) {
+		static AsyncOperation Later(Action<AsyncOperation> action) {
 			var op = new AsyncOperation();
-			EngineHost.pending.Add(() => {
-				foreach (var g in EngineHost.Roots().Where(g => g.scene == sceneName)) Object.Destroy(g);
-				op.isDone = true;
-			});
+			EngineHost.pending.Add(() => { action(op); op.isDone = true; });
 			return op;
 		}
 	}

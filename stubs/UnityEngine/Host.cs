@@ -14,7 +14,6 @@ namespace UnityEngine
 	public static class EngineHost
 	{
 		public const float FrameTime = 1 / 30f;
-		public static readonly Vector2 ScreenSize = new Vector2(1280, 720);
 		internal const string DontDestroyScene = "DontDestroyOnLoad";
 		public static string ResourcesPath = "Resources";
 		public static bool quit;
@@ -29,23 +28,23 @@ namespace UnityEngine
 		internal static string sceneName, activeScene;
 		internal static int building;
 
-		public static void RegisterScene(string name, Action builder) { builders[name] = builder; }
+		public static void RegisterScene(string name, Action builder) => builders[name] = builder;
 
 		/// Destroys everything and sets the clock back to zero, as a new start of the program.
 		public static void Reset() {
-			foreach (var g in Roots().ToList()) Object.Destroy(g);
+			foreach (var g in Roots()) Object.Destroy(g);
 			coroutines.Clear();
 			pending.Clear();
 			errors.Clear();
-			Time.time = Time.unscaledTime = 0;
-			Time.frameCount = 0;
+			Time.time = Time.unscaledTime = Time.frameCount = 0;
 			Time.timeScale = 1;
 			quit = false;
 			sceneName = activeScene = null;
 		}
 
-		internal static IEnumerable<GameObject> Roots() { return objects.Where(g => g.transform.parent == null).ToList(); }
+		internal static List<GameObject> Roots() => objects.Where(g => g.transform.parent == null).ToList();
 
+		/// While a scene is built (or a tree copied) Awake waits, as a scene file's fields are all set first.
 		internal static void Build(string name) {
 			sceneName = name;
 			building++;
@@ -69,15 +68,15 @@ namespace UnityEngine
 			}
 		}
 
+		/// As Unity, an exception in a script is printed and the game goes on; tests read the list.
 		internal static void Error(Exception ex) {
-			if (ex is TargetInvocationException && ex.InnerException != null) ex = ex.InnerException;
-			errors.Add(ex);
-			Console.Error.WriteLine(ex);
+			errors.Add(ex.InnerException ?? ex);
+			Console.Error.WriteLine(ex.InnerException ?? ex);
 		}
 
 		static object Call(MonoBehaviour b, string method) {
 			for (var t = b.GetType(); t != typeof(MonoBehaviour); t = t.BaseType) {
-				var m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+				var m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, Type.EmptyTypes);
 				if (m == null) continue;
 				try { return m.Invoke(b, null); } catch (Exception ex) { Error(ex); return null; }
 			}
@@ -110,93 +109,80 @@ namespace UnityEngine
 			for (float t = 0; t < seconds && !quit; t += FrameTime) Frame();
 		}
 
-		// ===== the screen =====
-
-		static Vector2 Position(Transform t) {
-			var p = Vector2.zero;
-			for (; t != null; t = t.parent) p = p + (Vector2)t.localPosition;
-			return p;
-		}
+		// ===== the screen: 1280 x 720, centred on 0 =====
 
 		static bool OnScreen(GameObject g) {
-			var p = Position(g.transform);
+			var p = Vector2.zero;
+			for (var t = g.transform; t != null; t = t.parent) p = p + (Vector2)t.localPosition;
 			var size = ((RectTransform)g.transform).sizeDelta;
-			return Mathf.Abs(p.x) - size.x / 2 < ScreenSize.x / 2 && Mathf.Abs(p.y) - size.y / 2 < ScreenSize.y / 2;
+			return Mathf.Abs(p.x) - size.x / 2 < 640 && Mathf.Abs(p.y) - size.y / 2 < 360;
 		}
 
 		/// Active, on the screen, and every CanvasGroup above it with alpha above 0.
-		static IEnumerable<GameObject> VisibleObjects() {
+		static List<GameObject> VisibleObjects() {
 			var list = new List<GameObject>();
 			foreach (var root in Roots()) Walk(root, list);
 			return list;
 		}
 
 		static void Walk(GameObject g, List<GameObject> list) {
-			var group = g.GetComponent<CanvasGroup>();
-			if (!g.activeInHierarchy || group != null && group.alpha <= 0) return;
+			if (!g.activeInHierarchy || g.GetComponent<CanvasGroup>()?.alpha <= 0) return;
 			if (OnScreen(g)) list.Add(g);
 			foreach (Transform child in g.transform) Walk(child.gameObject, list);
 		}
 
-		static int Depth(Transform t) { return t.parent == null ? 0 : 1 + Depth(t.parent); }
+		static string Rgb(Color c) => string.Format("{0:0.00} {1:0.00} {2:0.00}", c.r, c.g, c.b);
 
 		static string Describe(GameObject g) {
 			var parts = new List<string>();
 			foreach (var c in g.components) {
-				if (c is Graphic g0 && !g0.enabled) continue;
-				float alpha = c is Graphic gr ? gr.color.a * gr.rendererAlpha : 1;
+				float alpha = c is Graphic gr ? (gr.enabled ? gr.color.a * gr.rendererAlpha : 0) : 1;
 				if (alpha <= 0) continue;
 				string a = alpha < 1 ? string.Format(" alpha {0:0.00}", alpha) : "";
-				var at = g.transform.localPosition.x != 0 || g.transform.localPosition.y != 0 ? string.Format(" at {0:0} {1:0}", g.transform.localPosition.x, g.transform.localPosition.y) : "";
-				if (c is Image image && image.sprite != null) parts.Add("[image " + image.sprite.name + at + a + "]");
-				else if (c is Image plain)
-					parts.Add(string.Format("[colour {0:0.00} {1:0.00} {2:0.00}{3}]", plain.color.r, plain.color.g, plain.color.b, a));
+				var p = g.transform.localPosition;
+				string at = p.x != 0 || p.y != 0 ? string.Format(" at {0:0} {1:0}", p.x, p.y) : "";
+				if (c is Image image) parts.Add(image.sprite != null ? "[image " + image.sprite.name + at + a + "]" : "[colour " + Rgb(image.color) + a + "]");
 				else if (c is RawImage raw && raw.texture != null) parts.Add("[image " + raw.texture.name + a + "]");
-				else if (c is Text text && text.text.Length > 0) {
-					var colour = text.color.r + text.color.g + text.color.b < 3 ? string.Format(" colour {0:0.00} {1:0.00} {2:0.00}", text.color.r, text.color.g, text.color.b) : "";
-					parts.Add("\"" + text.text.Replace("\n", "\\n") + "\"" + colour + a);
-				}
-				else if (c is Toggle toggle) parts.Add("[toggle " + (toggle.isOn ? "on" : "off") + (toggle.IsInteractable() ? "" : ", can't press") + "]");
+				else if (c is Text text && text.text.Length > 0)
+					parts.Add("\"" + text.text.Replace("\n", "\\n") + "\"" + (text.color.r + text.color.g + text.color.b < 3 ? " colour " + Rgb(text.color) : "") + a);
+				else if (c is Toggle toggle) parts.Add("[toggle " + (toggle.isOn ? "on" : "off") + (toggle.IsInteractable() ? "]" : ", can't press]"));
 				else if (c is Slider slider) parts.Add(string.Format("[slider {0:0.##} of {1:0.##}{2}]", slider.value, slider.maxValue, slider.IsInteractable() ? "" : ", can't press"));
 				else if (c is CanvasGroup group && group.alpha < 1) parts.Add(string.Format("[alpha {0:0.00}]", group.alpha));
 				else if (c is Button button) parts.Add(button.IsInteractable() ? "[button]" : "[button, can't press]");
 			}
-			return parts.Count == 0 ? null : new string(' ', Depth(g.transform) * 2) + g.name + ": " + string.Join(" ", parts);
+			var depth = 0;
+			for (var t = g.transform.parent; t != null; t = t.parent) depth++;
+			return parts.Count == 0 ? null : new string(' ', depth * 2) + g.name + ": " + string.Join(" ", parts);
 		}
 
 		/// What the player sees and hears, a line for each visible thing.
 		public static string Look() {
 			var sb = new StringBuilder();
-			foreach (var g in VisibleObjects()) {
-				var line = Describe(g);
-				if (line != null) sb.AppendLine(line);
-			}
-			foreach (var source in components.OfType<AudioSource>().Where(s => s.Audible))
-				sb.AppendLine(string.Format("sound {0}: {1} volume {2:0.00}", source.name, source.clip.name, source.volume));
+			foreach (var line in VisibleObjects().Select(Describe).Where(l => l != null)) sb.AppendLine(line);
+			foreach (var s in components.OfType<AudioSource>().Where(s => s.Audible))
+				sb.AppendLine(string.Format("sound {0}: {1} volume {2:0.00}", s.name, s.clip.name, s.volume));
 			return sb.ToString();
 		}
 
 		// ===== the touch screen =====
 
-		/// The topmost visible object named so, or showing that text, that takes taps.
+		/// The topmost visible object named so, or showing that text, under no group that blocks taps.
 		public static GameObject Find(string nameOrText) {
-			return VisibleObjects().Where(g => g.name == nameOrText || g.components.OfType<Text>().Any(t => t.text == nameOrText))
-				.LastOrDefault(TakesTaps);
+			return VisibleObjects().LastOrDefault(g => (g.name == nameOrText || g.components.OfType<Text>().Any(t => t.text == nameOrText))
+				&& g.GetComponentsInParentGroups().All(group => group.blocksRaycasts));
 		}
 
-		static bool TakesTaps(GameObject g) {
-			for (var t = g.transform; t != null; t = t.parent) {
-				var group = t.GetComponent<CanvasGroup>();
-				if (group != null && !group.blocksRaycasts) return false;
-			}
-			return true;
+		static IEnumerable<CanvasGroup> GetComponentsInParentGroups(this GameObject g) {
+			for (var t = g.transform; t != null; t = t.parent)
+				if (t.GetComponent<CanvasGroup>() is CanvasGroup group) yield return group;
 		}
 
-		static void Send<T>(GameObject target, PointerEventData data, Action<T, PointerEventData> call) where T : class {
+		/// The event goes to the nearest object at or above the target with handlers for it.
+		static void Send<T>(GameObject target, PointerEventData data, Action<T> call) where T : class {
 			for (var t = target.transform; t != null; t = t.parent) {
 				var handlers = t.gameObject.components.OfType<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
 				if (handlers.Count == 0) continue;
-				foreach (var h in handlers) call(h, data);
+				handlers.ForEach(call);
 				return;
 			}
 		}
@@ -207,55 +193,50 @@ namespace UnityEngine
 			return g;
 		}
 
-		static void Press(GameObject g, PointerEventData data, float seconds) {
-			Send<IPointerDownHandler>(g, data, (h, d) => h.OnPointerDown(d));
-			Run(seconds);
-			Send<IPointerUpHandler>(g, data, (h, d) => h.OnPointerUp(d));
-			if (data.eligibleForClick) Send<IPointerClickHandler>(g, data, (h, d) => h.OnPointerClick(d));
-		}
-
-		public static bool Tap(string name) {
-			var g = Target(name);
-			if (g != null) Press(g, new PointerEventData(), FrameTime);
-			return g != null;
-		}
-
-		public static bool Hold(string name) {
-			var g = Target(name);
-			if (g != null) Press(g, new PointerEventData(), 1.5f);
-			return g != null;
-		}
-
-		/// Drags across the object by dx pixels in a few steps, with no click at the end.
-		public static bool Drag(string name, float dx) {
+		/// Down, up and (unless a handler took it away) a click, seconds apart.
+		static bool Press(string name, float seconds) {
 			var g = Target(name);
 			if (g == null) return false;
 			var data = new PointerEventData();
-			Send<IPointerDownHandler>(g, data, (h, d) => h.OnPointerDown(d));
-			Send<IBeginDragHandler>(g, data, (h, d) => h.OnBeginDrag(d));
-			for (int i = 0; i < 5; i++) {
-				data.delta = new Vector2(dx / 5, 0);
-				data.position = data.position + data.delta;
-				Send<IDragHandler>(g, data, (h, d) => h.OnDrag(d));
-				Frame();
-			}
-			Send<IEndDragHandler>(g, data, (h, d) => h.OnEndDrag(d));
-			Send<IPointerUpHandler>(g, data, (h, d) => h.OnPointerUp(d));
+			Send<IPointerDownHandler>(g, data, h => h.OnPointerDown(data));
+			Run(seconds);
+			Send<IPointerUpHandler>(g, data, h => h.OnPointerUp(data));
+			if (data.eligibleForClick) Send<IPointerClickHandler>(g, data, h => h.OnPointerClick(data));
 			return true;
 		}
 
-		/// Puts a finger on the slider and drags it to the value.
-		public static bool Slide(string name, float value) {
+		public static bool Tap(string name) => Press(name, FrameTime);
+
+		public static bool Hold(string name) => Press(name, 1.5f);
+
+		/// Drags across the object by dx pixels in five steps, with no click at the end.
+		public static bool Drag(string name, float dx) {
 			var g = Target(name);
-			var slider = g == null ? null : g.GetComponentInParent<Slider>();
+			if (g == null) return false;
+			var data = new PointerEventData { delta = new Vector2(dx / 5, 0) };
+			Send<IPointerDownHandler>(g, data, h => h.OnPointerDown(data));
+			Send<IBeginDragHandler>(g, data, h => h.OnBeginDrag(data));
+			for (int i = 0; i < 5; i++) {
+				data.position = data.position + data.delta;
+				Send<IDragHandler>(g, data, h => h.OnDrag(data));
+				Frame();
+			}
+			Send<IEndDragHandler>(g, data, h => h.OnEndDrag(data));
+			Send<IPointerUpHandler>(g, data, h => h.OnPointerUp(data));
+			return true;
+		}
+
+		/// Puts a finger on the slider where its handle is and drags it to the value.
+		public static bool Slide(string name, float value) {
+			var slider = Target(name)?.GetComponentInParent<Slider>();
 			if (slider == null) return false;
-			var width = ((RectTransform)slider.transform).rect.width;
-			var data = new PointerEventData { position = new Vector2(((slider.value - slider.minValue) / (slider.maxValue - slider.minValue) - 0.5f) * width, 0) };
-			Send<IPointerDownHandler>(slider.gameObject, data, (h, d) => h.OnPointerDown(d));
-			data.position = new Vector2(((value - slider.minValue) / (slider.maxValue - slider.minValue) - 0.5f) * width, 0);
-			Send<IDragHandler>(slider.gameObject, data, (h, d) => h.OnDrag(d));
+			Vector2 At(float v) => new Vector2(((v - slider.minValue) / (slider.maxValue - slider.minValue) - 0.5f) * ((RectTransform)slider.transform).sizeDelta.x, 0);
+			var data = new PointerEventData { position = At(slider.value) };
+			Send<IPointerDownHandler>(slider.gameObject, data, h => h.OnPointerDown(data));
+			data.position = At(value);
+			Send<IDragHandler>(slider.gameObject, data, h => h.OnDrag(data));
 			Frame();
-			Send<IPointerUpHandler>(slider.gameObject, data, (h, d) => h.OnPointerUp(d));
+			Send<IPointerUpHandler>(slider.gameObject, data, h => h.OnPointerUp(data));
 			return true;
 		}
 	}

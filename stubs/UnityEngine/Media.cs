@@ -36,7 +36,10 @@ namespace UnityEngine
 	{
 		public float length;
 		public AudioDataLoadState loadState;
-		public bool LoadAudioData() { loadState = AudioDataLoadState.Loaded; return true; }
+		public bool LoadAudioData() {
+			loadState = AudioDataLoadState.Loaded;
+			return true;
+		}
 	}
 
 	public static class Resources
@@ -66,9 +69,9 @@ namespace UnityEngine
 			return (T)asset;
 		}
 
-		static int BigEndian(byte[] b, int i) { return b[i] << 24 | b[i + 1] << 16 | b[i + 2] << 8 | b[i + 3]; }
+		static int BigEndian(byte[] b, int i) => b[i] << 24 | b[i + 1] << 16 | b[i + 2] << 8 | b[i + 3];
 
-		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
+		public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
 	}
 
 	public class AudioSource : Behaviour
@@ -81,28 +84,29 @@ namespace UnityEngine
 		double start;
 		float offset;
 
-		bool Started { get { return playing && AudioSettings.dspTime >= start; } }
-		public bool isPlaying { get { return playing && (loop || clip == null || !Started || time < clip.length); } }
+		bool Started => playing && AudioSettings.dspTime >= start;
+		/// From the call, also while a scheduled start is still to come, until a non-looping clip's end.
+		public bool isPlaying => playing && (loop || clip == null || !Started || time < clip.length);
 		public float time {
-			get { return Started ? (float)(AudioSettings.dspTime - start) + offset : offset; }
+			get => Started ? (float)(AudioSettings.dspTime - start) + offset : offset;
 			set { if (Started) start = AudioSettings.dspTime; offset = value; }
 		}
-		public void Play() { PlayScheduled(AudioSettings.dspTime); }
+		public void Play() => PlayScheduled(AudioSettings.dspTime);
 		public void PlayScheduled(double time) { playing = true; start = time; offset = 0; }
-		public void Stop() { playing = false; }
-		internal bool Audible { get { return Started && isPlaying && clip != null; } }
+		public void Stop() => playing = false;
+		internal bool Audible => Started && isPlaying && clip != null;
 	}
 
 	public class WWW : CustomYieldInstruction
 	{
-		public AudioClip audioClip { get { return null; } }
-		public override bool keepWaiting { get { return false; } }
+		public AudioClip audioClip => null;
+		public override bool keepWaiting => false;
 	}
 
 	public static class Application
 	{
 		public static string persistentDataPath { get; set; }
-		public static void OpenURL(string url) { Console.WriteLine("open URL: " + url); }
+		public static void OpenURL(string url) => Console.WriteLine("open URL: " + url);
 		public static void Quit() { Console.WriteLine("application quit"); EngineHost.quit = true; }
 	}
 

@@ -18,8 +18,7 @@ namespace UnityEngine
 	{
 		readonly UI.Graphic graphic;
 		internal CanvasRenderer(UI.Graphic graphic) { this.graphic = graphic; }
-		public void SetAlpha(float alpha) { graphic.rendererAlpha = alpha; }
-		public float GetAlpha() { return graphic.rendererAlpha; }
+		public void SetAlpha(float alpha) => graphic.rendererAlpha = alpha;
 	}
 }
 
@@ -30,10 +29,11 @@ namespace UnityEngine.UI
 		public Color color = Color.white;
 		internal float rendererAlpha = 1;
 		internal Color tint = Color.white;
-		public RectTransform rectTransform { get { return (RectTransform)transform; } }
-		public CanvasRenderer canvasRenderer { get { return new CanvasRenderer(this); } }
-		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { rendererAlpha = alpha; }
-		public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { tint = targetColor; }
+		public RectTransform rectTransform => (RectTransform)transform;
+		public CanvasRenderer canvasRenderer => new CanvasRenderer(this);
+		/// Cross-fades reach their end value at once.
+		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => rendererAlpha = alpha;
+		public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => tint = targetColor;
 	}
 
 	public class Image : Graphic
@@ -51,9 +51,7 @@ namespace UnityEngine.UI
 	{
 		public string text = "";
 		public int fontSize = 28;
-		public TextGenerationSettings GetGenerationSettings(Vector2 extents) {
-			return new TextGenerationSettings { fontSize = fontSize, generationExtents = extents };
-		}
+		public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings { fontSize = fontSize, generationExtents = extents };
 	}
 
 	public class Selectable : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
@@ -84,7 +82,7 @@ namespace UnityEngine.UI
 		public ToggleEvent onValueChanged = new ToggleEvent();
 		bool on;
 		public bool isOn {
-			get { return on; }
+			get => on;
 			set { if (on == value) return; on = value; onValueChanged.Invoke(value); }
 		}
 		public void OnPointerClick(PointerEventData eventData) { if (IsInteractable()) isOn = !isOn; }
@@ -99,16 +97,16 @@ namespace UnityEngine.UI
 		public bool wholeNumbers;
 		float current;
 		public float value {
-			get { return current; }
+			get => current;
 			set {
-				var v = Mathf.Clamp(wholeNumbers ? Mathf.RoundToInt(value) : value, minValue, maxValue);
+				var v = Mathf.Clamp(wholeNumbers ? (float)Math.Round(value) : value, minValue, maxValue);
 				if (v == current) return;
 				current = v;
 				onValueChanged.Invoke(v);
 			}
 		}
 		/// The pointer's x is local to the slider: its left edge is minValue, its right edge maxValue.
-		public override void OnPointerDown(PointerEventData eventData) { OnDrag(eventData); }
+		public override void OnPointerDown(PointerEventData eventData) => OnDrag(eventData);
 		public virtual void OnDrag(PointerEventData eventData) {
 			if (!IsInteractable()) return;
 			var width = ((RectTransform)transform).rect.width;
@@ -126,11 +124,11 @@ namespace UnityEngine.UI
 		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 
 		/// The content hangs from the viewport's top edge: its y is how far it is scrolled down.
-		RectTransform View { get { return viewport ?? (RectTransform)transform; } }
-		float Range { get { return content.rect.height - View.rect.height; } }
-		float Scrolled { get { return content.anchoredPosition.y - View.rect.height / 2; } }
+		RectTransform View => viewport ?? (RectTransform)transform;
+		float Range => content.rect.height - View.rect.height;
+		float Scrolled => content.anchoredPosition.y - View.rect.height / 2;
 		public float verticalNormalizedPosition {
-			get { return Range > 0 ? 1 - Scrolled / Range : (Scrolled > 0 ? 0 : 1); }
+			get => Range > 0 ? 1 - Scrolled / Range : (Scrolled > 0 ? 0 : 1);
 			set {
 				content.anchoredPosition = new Vector2(content.anchoredPosition.x, View.rect.height / 2 + (1 - value) * Mathf.Max(Range, 0));
 				onValueChanged.Invoke(new Vector2(0, value));
@@ -148,7 +146,7 @@ namespace UnityEngine.Events
 	public abstract class UnityEventBase
 	{
 		protected List<Delegate> calls = new List<Delegate>();
-		public void RemoveAllListeners() { calls.Clear(); }
+		public void RemoveAllListeners() => calls.Clear();
 
 		/// A copy for Instantiate: a listener whose target is inside the copied tree points at the copy.
 		internal UnityEventBase Rebind(Dictionary<Object, Object> map) {
@@ -161,19 +159,19 @@ namespace UnityEngine.Events
 
 	public class UnityEvent : UnityEventBase
 	{
-		public void AddListener(UnityAction call) { calls.Add(call); }
+		public void AddListener(UnityAction call) => calls.Add(call);
 		public void Invoke() { foreach (UnityAction call in calls.ToArray()) call(); }
 	}
 
 	public class UnityEvent<T0> : UnityEventBase
 	{
-		public void AddListener(UnityAction<T0> call) { calls.Add(call); }
+		public void AddListener(UnityAction<T0> call) => calls.Add(call);
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in calls.ToArray()) call(arg0); }
 	}
 
 	public class UnityEvent<T0, T1> : UnityEventBase
 	{
-		public void AddListener(UnityAction<T0, T1> call) { calls.Add(call); }
+		public void AddListener(UnityAction<T0, T1> call) => calls.Add(call);
 		public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> call in calls.ToArray()) call(arg0, arg1); }
 	}
 }
@@ -185,7 +183,6 @@ namespace UnityEngine.EventSystems
 	public class PointerEventData : BaseEventData
 	{
 		public Vector2 position;
-		public Vector2 pressPosition;
 		public Vector2 delta;
 		public bool eligibleForClick = true;
 	}
@@ -198,9 +195,9 @@ namespace UnityEngine.EventSystems
 	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
-	public enum EventTriggerType { PointerDown, PointerUp, PointerClick, BeginDrag, Drag, EndDrag }
+	public enum EventTriggerType { BeginDrag, Drag, EndDrag }
 
-	public class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
+	public class EventTrigger : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
 	{
 		public class TriggerEvent : UnityEvent<BaseEventData> { }
 		public class Entry
@@ -213,11 +210,8 @@ namespace UnityEngine.EventSystems
 		void Execute(EventTriggerType id, BaseEventData eventData) {
 			foreach (var entry in triggers) if (entry.eventID == id) entry.callback.Invoke(eventData);
 		}
-		public void OnPointerDown(PointerEventData eventData) { Execute(EventTriggerType.PointerDown, eventData); }
-		public void OnPointerUp(PointerEventData eventData) { Execute(EventTriggerType.PointerUp, eventData); }
-		public void OnPointerClick(PointerEventData eventData) { Execute(EventTriggerType.PointerClick, eventData); }
-		public void OnBeginDrag(PointerEventData eventData) { Execute(EventTriggerType.BeginDrag, eventData); }
-		public void OnDrag(PointerEventData eventData) { Execute(EventTriggerType.Drag, eventData); }
-		public void OnEndDrag(PointerEventData eventData) { Execute(EventTriggerType.EndDrag, eventData); }
+		public void OnBeginDrag(PointerEventData eventData) => Execute(EventTriggerType.BeginDrag, eventData);
+		public void OnDrag(PointerEventData eventData) => Execute(EventTriggerType.Drag, eventData);
+		public void OnEndDrag(PointerEventData eventData) => Execute(EventTriggerType.EndDrag, eventData);
 	}
 }
