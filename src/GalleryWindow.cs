@@ -13,18 +13,7 @@ public class GalleryWindow : MonoBehaviour {
 
 	// 開くたびにフラグを読み直して項目を作る
 	public void ResetPosition () {
-		itemPrototype.gameObject.SetActive (false);
-		foreach (var item in scrollRect.content.GetComponentsInChildren<GalleryItem> ()) {
-			Destroy (item.gameObject);
-		}
-		var lines = ResourceManager.LoadExData ("gallery");
-		for (int i = 0; i < lines.Length; i++) {
-			var item = Instantiate (itemPrototype, scrollRect.content);
-			item.name = "Gallery" + (i + 1);
-			item.gameObject.SetActive (true);
-			item.Initialize (lines [i].Split (','), noFlagSprite);
-		}
-		scrollRect.verticalNormalizedPosition = 1;
+		scrollRect.ResetItems (itemPrototype, "gallery", "Gallery", (item, data) => item.Initialize (data, noFlagSprite));
 	}
 
 	public void OnPressItem (GalleryItem item) {

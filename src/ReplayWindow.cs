@@ -10,19 +10,9 @@ public class ReplayWindow : MonoBehaviour {
 	public ReplayItem itemPrototype;
 	public Sprite noFlagSprite;
 
+	// 開くたびにフラグを読み直して項目を作る
 	public void ResetPosition () {
-		itemPrototype.gameObject.SetActive (false);
-		foreach (var item in scrollRect.content.GetComponentsInChildren<ReplayItem> ()) {
-			Destroy (item.gameObject);
-		}
-		var lines = ResourceManager.LoadExData ("replay");
-		for (int i = 0; i < lines.Length; i++) {
-			var item = Instantiate (itemPrototype, scrollRect.content);
-			item.name = "Replay" + (i + 1);
-			item.gameObject.SetActive (true);
-			item.Initialize (lines [i].Split (','), noFlagSprite);
-		}
-		scrollRect.verticalNormalizedPosition = 1;
+		scrollRect.ResetItems (itemPrototype, "replay", "Replay", (item, data) => item.Initialize (data, noFlagSprite));
 	}
 
 	public void OnPressItem (ReplayItem item) {

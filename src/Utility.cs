@@ -45,6 +45,22 @@ public static class Utility {
 		graphic.color = graphic.color.Alpha (to);
 	}
 
+	// データの各行から項目を作り直す。項目の名前は name と行番号
+	public static void ResetItems<T> (this ScrollRect scrollRect, T itemPrototype, string dataName, string name, Action<T, string[]> initialize) where T : Component {
+		itemPrototype.gameObject.SetActive (false);
+		foreach (var item in scrollRect.content.GetComponentsInChildren<T> ()) {
+			UnityEngine.Object.Destroy (item.gameObject);
+		}
+		var lines = ResourceManager.LoadExData (dataName);
+		for (int i = 0; i < lines.Length; i++) {
+			var item = UnityEngine.Object.Instantiate (itemPrototype, scrollRect.content);
+			item.name = name + (i + 1);
+			item.gameObject.SetActive (true);
+			initialize (item, lines [i].Split (','));
+		}
+		scrollRect.verticalNormalizedPosition = 1;
+	}
+
 	// 禁則処理: 行頭に禁則文字が来る場合、前の文字から改行する
 	public static string SetKinsoku (string text, TextGenerationSettings settings) {
 		var generator = new TextGenerator ();

@@ -24,10 +24,12 @@ public class TitleTests
 	[Fact]
 	public void ReleaseBuildWithoutExpansionFileAsksForTheDownloadAndStops() {
 		var output = new StringWriter();
+		var console = Console.Out;
 		Console.SetOut(output);
 		Play.Start();
 		Debug.isDebugBuild = false;
 		Play.Run(20);
+		Console.SetOut(console);
 		Assert.Contains("download", output.ToString());
 		Assert.Empty(UnityEngine.Object.FindObjectsOfType<SoundManager>());
 		Assert.DoesNotContain("Start", EngineHost.Look());
