@@ -50,11 +50,7 @@ public class Background : MonoBehaviour {
 		nextImage.color = Color.white.Alpha (0);
 		yield return nextImage.FadeAlpha (1, fadeTime);
 		SetImage (sprite, from);
-		for (float t = 0; t < scrollTime; t += Time.deltaTime) {
-			image.rectTransform.anchoredPosition = Vector2.Lerp (from, to, t / scrollTime);
-			yield return null;
-		}
-		image.rectTransform.anchoredPosition = to;
+		yield return Utility.Tween (scrollTime, rate => image.rectTransform.anchoredPosition = Vector2.Lerp (from, to, rate));
 	}
 
 	void SetImage (Sprite sprite, Vector2 position) {

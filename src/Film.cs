@@ -19,11 +19,7 @@ public class Film : MonoBehaviour {
 
 	IEnumerator Draw (Color color, float seconds) {
 		var from = image.color;
-		for (float t = 0; t < seconds; t += Time.deltaTime) {
-			image.color = Color.Lerp (from, color, t / seconds);
-			yield return null;
-		}
-		image.color = color;
+		return Utility.Tween (seconds, rate => image.color = Color.Lerp (from, color, rate));
 	}
 
 	public void FadeFilm (float seconds) {

@@ -20,6 +20,7 @@ public class InfiniteScroll : MonoBehaviour {
 	public class OnItemPositionChange : UnityEvent<int, GameObject> {}
 
 	private RectTransform content;
+	private ScrollRect scrollRect;
 	private int firstIndex = int.MinValue;
 
 	void Start () {
@@ -30,7 +31,8 @@ public class InfiniteScroll : MonoBehaviour {
 			item.gameObject.SetActive (true);
 			itemList.Add (item);
 		}
-		GetComponentInParent<ScrollRect> ().onValueChanged.AddListener (position => UpdateItems (false));
+		scrollRect = GetComponentInParent<ScrollRect> ();
+		scrollRect.onValueChanged.AddListener (position => UpdateItems (false));
 		GetComponentInParent<IInfiniteScrollSetup> ().OnPostSetupItems ();
 	}
 
@@ -40,7 +42,7 @@ public class InfiniteScroll : MonoBehaviour {
 
 	// 先頭の項目が変わった時だけ項目を入れ替える
 	void UpdateItems (bool force) {
-		var viewport = GetComponentInParent<ScrollRect> ().transform as RectTransform;
+		var viewport = scrollRect.transform as RectTransform;
 		var index = Mathf.FloorToInt ((content.anchoredPosition.y - viewport.rect.height / 2) / itemScale);
 		if (!force && index == firstIndex) {
 			return;

@@ -84,12 +84,10 @@ public class MessageWindow : MonoBehaviour, ISkippableWait {
 	}
 
 	IEnumerator Spring (float magnification, float time) {
-		for (float t = 0; t < time; t += Time.deltaTime) {
-			var scale = Mathf.Lerp (magnification, 1, t / time);
+		return Utility.Tween (time, rate => {
+			var scale = Mathf.Lerp (magnification, 1, rate);
 			messageText.transform.localScale = new Vector3 (scale, scale, 1);
-			yield return null;
-		}
-		messageText.transform.localScale = Vector3.one;
+		});
 	}
 
 	public bool IsSkippableWait () {

@@ -39,10 +39,6 @@ public class ShakeObject : MonoBehaviour {
 
 	IEnumerator MoveBack (float time) {
 		var from = transform.localPosition;
-		for (float t = 0; t < time; t += Time.deltaTime) {
-			transform.localPosition = Vector3.Lerp (from, basePosition, t / time);
-			yield return null;
-		}
-		transform.localPosition = basePosition;
+		return Utility.Tween (time, rate => transform.localPosition = Vector3.Lerp (from, basePosition, rate));
 	}
 }

@@ -46,11 +46,7 @@ public class SpriteCanvas : MonoBehaviour {
 	IEnumerator ZoomCoroutine (Vector2 position, float scale, float time) {
 		Vector2 fromPosition = transform.localPosition;
 		var fromScale = transform.localScale.x;
-		for (float t = 0; t < time; t += Time.deltaTime) {
-			SetZoom (Vector2.Lerp (fromPosition, position, t / time), Mathf.Lerp (fromScale, scale, t / time));
-			yield return null;
-		}
-		SetZoom (position, scale);
+		return Utility.Tween (time, rate => SetZoom (Vector2.Lerp (fromPosition, position, rate), Mathf.Lerp (fromScale, scale, rate)));
 	}
 
 	void SetZoom (Vector2 position, float scale) {

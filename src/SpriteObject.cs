@@ -51,28 +51,23 @@ public class SpriteObject : MonoBehaviour {
 		Tween (new Vector3 (positionX, positionY, positionZ), angle, transparency, styleOfMovements, count);
 	}
 
-	void Tween (Vector3 position, float angle, int transparency, int style, int count) {
+	void Tween (Vector3 position, float angle, int transparency, int style, int count, bool release = false) {
 		if (coroutine != null) {
 			StopCoroutine (coroutine);
 		}
-		coroutine = StartCoroutine (TweenCoroutine (position, angle, transparency / 255f, style, count / 1000f, false));
+		coroutine = StartCoroutine (TweenCoroutine (position, angle, transparency / 255f, style, count / 1000f, release));
 	}
 
 	IEnumerator TweenCoroutine (Vector3 position, float angle, float alpha, int style, float time, bool release) {
 		var fromPosition = transform.localPosition;
 		var fromAngle = transform.localEulerAngles.z;
 		var fromAlpha = canvasGroup.alpha;
-		for (float t = 0; t < time; t += Time.deltaTime) {
-			var rate = t / time;
+		yield return Utility.Tween (time, rate => {
 			rate = style == 1 ? rate * rate : style == 2 ? rate * (2 - rate) : rate;
 			transform.localPosition = Vector3.Lerp (fromPosition, position, rate);
 			transform.localEulerAngles = new Vector3 (0, 0, Mathf.Lerp (fromAngle, angle, rate));
 			canvasGroup.alpha = Mathf.Lerp (fromAlpha, alpha, rate);
-			yield return null;
-		}
-		transform.localPosition = position;
-		transform.localEulerAngles = new Vector3 (0, 0, angle);
-		canvasGroup.alpha = alpha;
+		});
 		if (release) {
 			Release ();
 		}
@@ -80,10 +75,7 @@ public class SpriteObject : MonoBehaviour {
 
 	// フェードアウトしてから解放する
 	public void FadeSprite (int count) {
-		if (coroutine != null) {
-			StopCoroutine (coroutine);
-		}
-		coroutine = StartCoroutine (TweenCoroutine (transform.localPosition, transform.localEulerAngles.z, 0, 0, count / 1000f, true));
+		Tween (transform.localPosition, transform.localEulerAngles.z, 0, 0, count, true);
 	}
 
 	public void Release () {

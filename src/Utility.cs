@@ -35,14 +35,19 @@ public static class Utility {
 		}
 	}
 
+	// time秒かけて、毎フレーム進み具合(0-1)をapplyに渡す。最後は1
+	public static IEnumerator Tween (float time, Action<float> apply) {
+		for (float t = 0; t < time; t += Time.deltaTime) {
+			apply (t / time);
+			yield return null;
+		}
+		apply (1);
+	}
+
 	// Graphicの透明度を変化させる (秒)
 	public static IEnumerator FadeAlpha (this Graphic graphic, float to, float time) {
 		float from = graphic.color.a;
-		for (float t = 0; t < time; t += Time.deltaTime) {
-			graphic.color = graphic.color.Alpha (Mathf.Lerp (from, to, t / time));
-			yield return null;
-		}
-		graphic.color = graphic.color.Alpha (to);
+		return Tween (time, rate => graphic.color = graphic.color.Alpha (Mathf.Lerp (from, to, rate)));
 	}
 
 	// データの各行から項目を作り直す。項目の名前は name と行番号
