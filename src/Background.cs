@@ -13,6 +13,7 @@ public class Background : MonoBehaviour {
 	public ShakeObject shakeObject;
 	private string bgName = string.Empty;
 	private Vector2 loopSpeed;
+	private Vector2 targetPosition;
 	private Coroutine coroutine;
 
 	void Update () {
@@ -40,6 +41,7 @@ public class Background : MonoBehaviour {
 	public void DrawBGWithScroll (string bg, int initialX, int initialY, int targetX, int targetY, int fadeCount, int scrollCount) {
 		Stop ();
 		bgName = bg;
+		targetPosition = new Vector2 (targetX, targetY);
 		coroutine = StartCoroutine (Draw (ResourceManager.LoadSprite (bg), new Vector2 (initialX, initialY), new Vector2 (targetX, targetY), fadeCount / 1000f, scrollCount / 1000f));
 	}
 
@@ -92,8 +94,10 @@ public class Background : MonoBehaviour {
 
 	public void Save (BinaryWriter bw) {
 		bw.Write (bgName);
-		bw.Write (image.rectTransform.anchoredPosition.x);
-		bw.Write (image.rectTransform.anchoredPosition.y);
+		// ループは今の位置、スクロールは行き着く先
+		var position = loopSpeed.x == 0 && loopSpeed.y == 0 ? targetPosition : image.rectTransform.anchoredPosition;
+		bw.Write (position.x);
+		bw.Write (position.y);
 		bw.Write (loopSpeed.x);
 		bw.Write (loopSpeed.y);
 	}
@@ -101,7 +105,7 @@ public class Background : MonoBehaviour {
 	public void Load (BinaryReader br) {
 		Stop ();
 		bgName = br.ReadString ();
-		SetImage (ResourceManager.LoadSprite (bgName), new Vector2 (br.ReadSingle (), br.ReadSingle ()));
+		SetImage (ResourceManager.LoadSprite (bgName), targetPosition = new Vector2 (br.ReadSingle (), br.ReadSingle ()));
 		loopSpeed = new Vector2 (br.ReadSingle (), br.ReadSingle ());
 	}
 }

@@ -9,11 +9,13 @@ using UnityEngine.UI;
 public class Film : MonoBehaviour {
 	public Image image;
 	private Coroutine coroutine;
+	private Color targetColor;
 
 	public void DrawFilm (Color color, float seconds) {
 		if (coroutine != null) {
 			StopCoroutine (coroutine);
 		}
+		targetColor = color;
 		coroutine = StartCoroutine (Draw (color, seconds));
 	}
 
@@ -35,10 +37,10 @@ public class Film : MonoBehaviour {
 	}
 
 	public void Save (BinaryWriter bw) {
-		bw.Write (image.color.r);
-		bw.Write (image.color.g);
-		bw.Write (image.color.b);
-		bw.Write (image.color.a);
+		bw.Write (targetColor.r);
+		bw.Write (targetColor.g);
+		bw.Write (targetColor.b);
+		bw.Write (targetColor.a);
 	}
 
 	public void Load (BinaryReader br) {

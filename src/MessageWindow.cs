@@ -52,17 +52,19 @@ public class MessageWindow : MonoBehaviour, ISkippableWait {
 		game.OnCompleteDisplayText ();
 	}
 
+	// ログとは別のデータを持つ
 	public void SetMessage (MessageData messageData) {
-		currentMessageData = messageData;
+		currentMessageData = new MessageData { name = messageData.name, message = messageData.message, alreadyRead = messageData.alreadyRead };
 		displayLength = 0;
 		displayTime = 0;
 		isDisplaying = true;
 		UpdateText ();
 	}
 
-	// 今のメッセージに追加する (ログの最後の項目も同じデータ)
+	// 今のメッセージとログの最後の項目に追加する
 	public void AddMessage (string message) {
 		currentMessageData.message += message;
+		game.logWindow.AddLogMessage (message);
 		isDisplaying = true;
 	}
 
@@ -109,7 +111,8 @@ public class MessageWindow : MonoBehaviour, ISkippableWait {
 	public void Load (BinaryReader br) {
 		currentMessageData = new MessageData ();
 		currentMessageData.Load (br);
-		isDisplaying = false;
+		// 表示し終えたものとして扱い、待機アイコンを出す
+		isDisplaying = true;
 		displayLength = currentMessageData.message.Length;
 		UpdateText ();
 	}

@@ -102,7 +102,8 @@ public class SaveDataManager : MonoBehaviour {
 	}
 
 	public void LoadLocalData (int slotId, GameMainContoller game) {
-		using (var br = new BinaryReader (File.OpenRead (GetPath (slotId)))) {
+		// 読み込み中に同じスロットへ書き込むことがあるので、先に全部読む
+		using (var br = new BinaryReader (new MemoryStream (File.ReadAllBytes (GetPath (slotId))))) {
 			ReadHeader (br);
 			FlagManager.Instance.LoadLocalData (br);
 			SoundManager.Instance.Load (br);

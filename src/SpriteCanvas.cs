@@ -13,6 +13,8 @@ public class SpriteCanvas : MonoBehaviour {
 	public ShakeObject shakeObject;
 	private Coroutine fadeCoroutine;
 	private Coroutine zoomCoroutine;
+	private Vector2 targetPosition;
+	private float targetScale = 1;
 
 	public void ChangeSpriteCanvas (int count) {
 		if (fadeCoroutine != null) {
@@ -40,6 +42,8 @@ public class SpriteCanvas : MonoBehaviour {
 		if (zoomCoroutine != null) {
 			StopCoroutine (zoomCoroutine);
 		}
+		targetPosition = position;
+		targetScale = scale;
 		zoomCoroutine = StartCoroutine (ZoomCoroutine (position, scale, time));
 	}
 
@@ -62,13 +66,13 @@ public class SpriteCanvas : MonoBehaviour {
 	}
 
 	public void Save (BinaryWriter bw) {
-		bw.Write (transform.localPosition.x);
-		bw.Write (transform.localPosition.y);
-		bw.Write (transform.localScale.x);
+		bw.Write (targetPosition.x);
+		bw.Write (targetPosition.y);
+		bw.Write (targetScale);
 	}
 
 	public void Load (BinaryReader br) {
-		SetZoom (new Vector2 (br.ReadSingle (), br.ReadSingle ()), br.ReadSingle ());
+		Zoom (new Vector2 (br.ReadSingle (), br.ReadSingle ()), br.ReadSingle (), 0);
 		canvasGroup.alpha = 1;
 	}
 }

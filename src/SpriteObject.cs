@@ -18,6 +18,10 @@ public class SpriteObject : MonoBehaviour {
 	private string spriteName;
 	private int originX, originY, priority;
 	private Coroutine coroutine;
+	// セーブするのは変化の行き着く先
+	private Vector3 targetPosition;
+	private float targetAngle;
+	private int targetTransparency;
 
 	public void SetSprite (Dictionary<string, string> decals, string sprite, int positionX, int positionY, int positionZ, int originPositionX, int originPositionY, int angle, int transparency, int priority, int count) {
 		IsEnable = true;
@@ -55,6 +59,9 @@ public class SpriteObject : MonoBehaviour {
 		if (coroutine != null) {
 			StopCoroutine (coroutine);
 		}
+		targetPosition = position;
+		targetAngle = angle;
+		targetTransparency = transparency;
 		coroutine = StartCoroutine (TweenCoroutine (position, angle, transparency / 255f, style, count / 1000f, release));
 	}
 
@@ -91,13 +98,13 @@ public class SpriteObject : MonoBehaviour {
 
 	public void Save (BinaryWriter bw) {
 		bw.Write (spriteName);
-		bw.Write (transform.localPosition.x);
-		bw.Write (transform.localPosition.y);
-		bw.Write (transform.localPosition.z);
+		bw.Write (targetPosition.x);
+		bw.Write (targetPosition.y);
+		bw.Write (targetPosition.z);
 		bw.Write (originX);
 		bw.Write (originY);
-		bw.Write (transform.localEulerAngles.z);
-		bw.Write (canvasGroup.alpha);
+		bw.Write (targetAngle);
+		bw.Write (targetTransparency);
 		bw.Write (priority);
 	}
 
@@ -106,10 +113,8 @@ public class SpriteObject : MonoBehaviour {
 		var position = new Vector3 (br.ReadSingle (), br.ReadSingle (), br.ReadSingle ());
 		int x = br.ReadInt32 (), y = br.ReadInt32 ();
 		var angle = br.ReadSingle ();
-		var alpha = br.ReadSingle ();
+		var transparency = br.ReadInt32 ();
 		SetSprite (decals, sprite, 0, 0, 0, x, y, 0, 0, br.ReadInt32 (), 0);
-		transform.localPosition = position;
-		transform.localEulerAngles = new Vector3 (0, 0, angle);
-		canvasGroup.alpha = alpha;
+		Tween (position, angle, transparency, 0, 0);
 	}
 }

@@ -125,16 +125,13 @@ public class GameTests
 	[Fact]
 	public void SaveAndLoadRestoreTheStage() {
 		var game = Game.Start();
-		game.DrawBG("bg/park", 0);
-		game.DrawSprite(5, "chara/yuki_angry", 100, 0, 0, 0, 0, 0, 128, 0, 0);
-		game.DrawFilm(0, 0, 255, 128, 0);
-		game.EnlargeScreen(0, 0, 200, 0);
+		// Saved in the same step: what the running changes end in is kept.
+		game.DrawBGWithScroll("bg/park", 0, 0, -100, 0, 500, 500);
+		game.DrawSprite(5, "chara/yuki_angry", 100, 0, 0, 0, 0, 0, 128, 0, 500);
+		game.DrawFilm(0, 0, 255, 128, 500);
+		game.EnlargeScreen(0, 0, 200, 500);
 		game.SetSelectItem("A");
 		game.ShowSelect();
-		Play.Run(0.5f);
-		var look = EngineHost.Look();
-		Assert.Contains("Base: [image chara/yuki]", look);
-		Assert.Contains("Decal: [image chara/yuki_angry]", look);
 		var stream = new MemoryStream();
 		game.Save(new BinaryWriter(stream));
 
@@ -142,7 +139,7 @@ public class GameTests
 		game.Load(new BinaryReader(new MemoryStream(stream.ToArray())));
 		Play.Run(0.5f);
 		var restored = EngineHost.Look();
-		foreach (var part in new[] { "BG: [image bg/park]", "Sprite1: [alpha 0.50]", "Decal: [image chara/yuki_angry]", "Film: [colour 0.00 0.00 1.00 alpha 0.50]", "Choice1: \"A\"" })
+		foreach (var part in new[] { "BG: [image bg/park at -100 0]", "Sprite1: [alpha 0.50]", "Decal: [image chara/yuki_angry]", "Film: [colour 0.00 0.00 1.00 alpha 0.50]", "Choice1: \"A\"" })
 			Assert.Contains(part, restored);
 		Assert.Equal(2, game.spriteCanvas.transform.localScale.x);
 	}

@@ -69,6 +69,11 @@ public class SaveTests
 		Play.Run(1);
 		Assert.Equal("おはよう！\n今日はいい天気だね…", Game.Message);
 		Assert.DoesNotContain("Decal", EngineHost.Look());
+		Game.TapUntil("おはよう！\n今日はいい天気だね…どこかへ出かけようか。");
+		EngineHost.Drag("MainWindow", -300);
+		var look = EngineHost.Look();
+		Assert.Contains("Header: \"LOG\"", look);
+		Assert.Single(look.Split('\n'), line => line.Contains("今日はいい天気だね…どこかへ出かけようか。"));
 	}
 
 	[Fact]
@@ -82,6 +87,20 @@ public class SaveTests
 		Play.Tap("Yes");
 		Play.Run(1);
 		Assert.Equal("おはよう！\n今日はいい天気だね…", Game.Message);
+		var look = EngineHost.Look();
+		Assert.Contains("Base: [image chara/yuki]", look);
+		Assert.DoesNotContain("Sprite1: [alpha", look);
+		Assert.Contains("WaitIcon: \"▼\"", look);
+
+		Game.TapUntil("ねえ、どっちに行く？");
+		Play.Tap("MainWindow");
+		Play.Title(dir);
+		Play.Tap("Start");
+		Play.Tap("Yes");
+		Play.Run(1);
+		Play.Tap("公園");
+		Play.Run(2);
+		Assert.Equal("やあ、二人とも。", Game.Message);
 	}
 
 	[Fact]
