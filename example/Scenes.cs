@@ -243,7 +243,8 @@ public static class Scenes
 		game.spriteCanvas = Make<SpriteCanvas>("SpriteCanvas", g, 1280, 720);
 		var stage = game.spriteCanvas.transform;
 		game.spriteCanvas.canvasGroup = stage.gameObject.AddComponent<CanvasGroup>();
-		game.spriteCanvas.shakeObject = stage.gameObject.AddComponent<ShakeObject>();
+		game.spriteCanvas.shakeObject = Make<ShakeObject>("Shake", stage);
+		stage = game.spriteCanvas.shakeObject.transform;
 		game.background = Make<Background>("Background", stage, 1280, 720);
 		game.background.shakeObject = game.background.gameObject.AddComponent<ShakeObject>();
 		game.background.image = Img("BG", game.background.transform, null);
@@ -254,9 +255,9 @@ public static class Scenes
 			var sprite = game.spriteObjects[i] = Make<SpriteObject>("Sprite" + (i + 1), stage, 400, 600);
 			sprite.canvasGroup = sprite.gameObject.AddComponent<CanvasGroup>();
 			sprite.canvasGroup.alpha = 0;
-			sprite.shakeObject = sprite.gameObject.AddComponent<ShakeObject>();
-			sprite.baseImage = Img("Base", sprite.transform, null);
-			sprite.decalImage = Img("Decal", sprite.transform, null);
+			sprite.shakeObject = Make<ShakeObject>("Shake", sprite.transform);
+			sprite.baseImage = Img("Base", sprite.shakeObject.transform, null);
+			sprite.decalImage = Img("Decal", sprite.shakeObject.transform, null);
 		}
 		game.animationObjects = new AnimationObject[2];
 		for (int i = 0; i < 2; i++) {

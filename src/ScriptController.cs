@@ -68,6 +68,10 @@ public class ScriptController : MonoBehaviour, PVMExternalFunction {
 				game.OnScriptChange ();
 				return 1;
 			}
+			// 時間待ちはGameMainのループで待つ
+			if (waitController.IsForceWait () || waitController.IsSkippableWait ()) {
+				return 0;
+			}
 		}
 		return 0;
 	}
@@ -85,7 +89,9 @@ public class ScriptController : MonoBehaviour, PVMExternalFunction {
 			SoundManager.Instance.FadeOutSE ((int)args [0], (int)args [1]);
 			break;
 		case 3:
-			game.SetSelectItem ((string)args [0]);
+			// 選択肢が消されていれば、そのラベルも消す
+			int itemId = game.SetSelectItem ((string)args [0]);
+			selectLabels.RemoveRange (itemId, selectLabels.Count - itemId);
 			selectLabels.Add ((string)args [1]);
 			break;
 		case 4:

@@ -12,6 +12,7 @@ public class SelectWindow : MonoBehaviour {
 	public Button[] buttons;
 	private List<string> items = new List<string> ();
 	private Action<int> onSelect;
+	private Coroutine coroutine;
 
 	public bool IsSelectWait { get; private set; }
 
@@ -38,7 +39,7 @@ public class SelectWindow : MonoBehaviour {
 				buttons [i].GetComponentInChildren<Text> ().text = items [i];
 			}
 		}
-		StartCoroutine (canvasGroup.Show ());
+		coroutine = StartCoroutine (canvasGroup.Show ());
 	}
 
 	void OnPressItem (int id) {
@@ -48,6 +49,9 @@ public class SelectWindow : MonoBehaviour {
 	}
 
 	public void ClearSelect () {
+		if (coroutine != null) {
+			StopCoroutine (coroutine);
+		}
 		items.Clear ();
 		IsSelectWait = false;
 		canvasGroup.alpha = 0;

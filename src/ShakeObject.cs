@@ -33,8 +33,7 @@ public class ShakeObject : MonoBehaviour {
 			return;
 		}
 		StopCoroutine (coroutine);
-		coroutine = null;
-		StartCoroutine (MoveBack (count / 1000f));
+		coroutine = StartCoroutine (MoveBack (count / 1000f));
 	}
 
 	IEnumerator MoveBack (float time) {

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -29,6 +30,7 @@ public class SpriteObject : MonoBehaviour {
 		originX = originPositionX;
 		originY = originPositionY;
 		this.priority = priority;
+		SortByPriority ();
 		string baseSprite;
 		if (decals.TryGetValue (sprite, out baseSprite)) {
 			SetImage (baseImage, baseSprite);
@@ -41,6 +43,16 @@ public class SpriteObject : MonoBehaviour {
 		transform.localEulerAngles = new Vector3 (0, 0, angle);
 		canvasGroup.alpha = 0;
 		Tween (transform.localPosition, angle, transparency, 0, count);
+	}
+
+	// スプライトの中では優先度の高いものほど手前 (後) に描く
+	void SortByPriority () {
+		var sprites = transform.parent.GetComponentsInChildren<SpriteObject> ();
+		var indexes = sprites.Select (s => s.transform.GetSiblingIndex ()).OrderBy (i => i).ToArray ();
+		var ordered = sprites.OrderBy (s => s.priority).ToArray ();
+		for (int i = 0; i < ordered.Length; i++) {
+			ordered [i].transform.SetSiblingIndex (indexes [i]);
+		}
 	}
 
 	void SetImage (Image image, string sprite) {

@@ -28,6 +28,43 @@ public class GameTests
 	}
 
 	[Fact]
+	public void SetWaitHoldsTheCommandsAfterIt() {
+		Play.Title();
+		Play.Tap("Start");
+		Play.Run(0.1f);
+		Assert.Equal("", Game.Message);
+		Play.Run(0.5f);
+		Assert.StartsWith("朝", Game.Message);
+	}
+
+	[Fact]
+	public void ClearSelectItemDropsItsLabelAndAChoicePressedWhileItFadesInStaysGone() {
+		Game.Script("clearselect", "SetWait 1500, false\nSetSelectItem \"A\", *a\nClearSelectItem\nSetSelectItem \"B\", *b\nShowSelect\n"
+			+ "*a\nSetMessage \"\", \"a\"\n*b\nSetMessage \"\", \"b\"\n");
+		while (EngineHost.Find("B") == null) EngineHost.Frame();
+		Play.Tap("B");
+		Play.Run(0.5f);
+		Assert.Equal("b", Game.Message);
+		Assert.DoesNotContain("Choice1", EngineHost.Look());
+	}
+
+	[Fact]
+	public void AShakeAddsToAMoveAndEndsAtItsBase() {
+		var game = Game.Start();
+		game.DrawSprite(1, "chara/yuki", 0, 0, 0, 0, 0, 0, 255, 0, 0);
+		game.StartShakingOfSprite(1, 200, 10, 0, 0, 0);
+		game.MoveSprite(1, 200, 0, 0, 0, 255, 0, 0, 300);
+		Play.Run(0.5f);
+		game.TerminateShakingOfSprite(1, 400);
+		Play.Run(0.1f);
+		game.StartShakingOfSprite(1, 200, 10, 0, 0, 0);
+		game.TerminateShakingOfSprite(1, 0);
+		var sprite = game.spriteObjects[0];
+		Assert.Equal(200, sprite.transform.localPosition.x);
+		Assert.Equal(0, sprite.shakeObject.transform.localPosition.x);
+	}
+
+	[Fact]
 	public void ReadTextIsMarkedAndSkipStopsAtUnreadTextAfterTheChoice() {
 		var dir = Play.Title();
 		Game.Start(dir);
@@ -127,6 +164,7 @@ public class GameTests
 		var game = Game.Start();
 		// Saved in the same step: what the running changes end in is kept.
 		game.DrawBGWithScroll("bg/park", 0, 0, -100, 0, 500, 500);
+		game.DrawSprite(1, "chara/ken", 0, 0, 0, 0, 0, 0, 255, 1, 0);
 		game.DrawSprite(5, "chara/yuki_angry", 100, 0, 0, 0, 0, 0, 128, 0, 500);
 		game.DrawFilm(0, 0, 255, 128, 500);
 		game.EnlargeScreen(0, 0, 200, 500);
@@ -139,8 +177,9 @@ public class GameTests
 		game.Load(new BinaryReader(new MemoryStream(stream.ToArray())));
 		Play.Run(0.5f);
 		var restored = EngineHost.Look();
-		foreach (var part in new[] { "BG: [image bg/park at -100 0]", "Sprite1: [alpha 0.50]", "Decal: [image chara/yuki_angry]", "Film: [colour 0.00 0.00 1.00 alpha 0.50]", "Choice1: \"A\"" })
+		foreach (var part in new[] { "BG: [image bg/park at -100 0]", "Sprite2: [alpha 0.50]", "Decal: [image chara/yuki_angry]", "Film: [colour 0.00 0.00 1.00 alpha 0.50]", "Choice1: \"A\"" })
 			Assert.Contains(part, restored);
 		Assert.Equal(2, game.spriteCanvas.transform.localScale.x);
+		Assert.True(restored.IndexOf("chara/yuki_angry") < restored.IndexOf("chara/ken"));
 	}
 }

@@ -54,6 +54,16 @@ public static class Game
 		return Play.Find<GameMainContoller>();
 	}
 
+	/// From the title, Start on a script of the test's own.
+	public static GameMainContoller Script(string name, string source) {
+		Play.Title();
+		File.WriteAllText(Path.Combine(EngineHost.ResourcesPath, "scripts", name + ".txt"), source);
+		StateManager.Instance.startScript = name;
+		Play.Tap("Start");
+		Play.Run(1);
+		return Play.Find<GameMainContoller>();
+	}
+
 	public static string Message { get { return Play.Find<MessageWindow>().messageText.text; } }
 
 	/// Taps the main window until the message is the text.

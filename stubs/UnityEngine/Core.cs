@@ -186,6 +186,11 @@ namespace UnityEngine
 			p?.children.Add(this);
 		}
 		public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
+		public int GetSiblingIndex() => parentTransform.children.IndexOf(this);
+		public void SetSiblingIndex(int index) {
+			parentTransform.children.Remove(this);
+			parentTransform.children.Insert(index, this);
+		}
 	}
 
 	public class RectTransform : Transform
