@@ -1,6 +1,6 @@
 // The host's start: what Unity does for the game. Sets the Resources and save folders, registers the
 // scenes, loads "Startup" and runs frames between the player's typed commands:
-//   look | tap X | hold X | drag X DX | slide X V | wait S | quit
+//   look | tap X | hold X | drag X DX | scroll X DY | slide X V | wait S | quit
 // The save folder is GAME_DATA_DIR, by default the folder "savedata" beside the program.
 using System;
 using System.Globalization;
@@ -15,7 +15,7 @@ public static class Program
 		Scenes.Register();
 		UnityEngine.SceneManagement.SceneManager.LoadScene("Startup");
 		EngineHost.Frame();
-		Console.WriteLine("Started. Commands: look, tap X, hold X, drag X DX, slide X V, wait S, quit");
+		Console.WriteLine("Started. Commands: look, tap X, hold X, drag X DX, scroll X DY, slide X V, wait S, quit");
 		string line;
 		while (!EngineHost.quit && (line = Console.ReadLine()) != null) {
 			line = line.Trim();
@@ -41,10 +41,11 @@ public static class Program
 		case "tap": EngineHost.Tap(rest); break;
 		case "hold": EngineHost.Hold(rest); break;
 		case "drag" when hasNumber && last > 0: EngineHost.Drag(target, number); break;
+		case "scroll" when hasNumber && last > 0: EngineHost.Drag(target, 0, number); break;
 		case "slide" when hasNumber && last > 0: EngineHost.Slide(target, number); break;
 		case "wait" when hasNumber: EngineHost.Run(number); break;
 		case "quit": return false;
-		default: Console.WriteLine("Commands: look, tap X, hold X, drag X DX, slide X V, wait S, quit"); break;
+		default: Console.WriteLine("Commands: look, tap X, hold X, drag X DX, scroll X DY, slide X V, wait S, quit"); break;
 		}
 		return true;
 	}

@@ -114,17 +114,22 @@ public class SaveTests
 	}
 
 	[Fact]
-	public void SaveListOpensAtTheLastSavedSlotAndHidesItemsPastTheEnd() {
+	public void SaveInSlot100ReachedByScrollingAndTheLoadListOpensThere() {
 		var dir = Play.Title();
-		var game = Game.Start(dir);
-		game.OnPressSaveItem(99);
-		Play.Run(0.1f);
+		Game.Start(dir);
+		EngineHost.Drag("MainWindow", -300);
+		EngineHost.Drag("LOG", -300);
+		EngineHost.Drag("001", 0, 20000);
+		Play.Tap("100");
 		Play.Title(dir);
 		Play.Tap("Load");
 		var look = EngineHost.Look();
 		Assert.Contains("SlotId: \"100\"", look);
 		Assert.DoesNotContain("\"001\"", look);
 		Assert.DoesNotContain("\"101\"", look);
+		EngineHost.Drag("100", 0, -20000);
+		Assert.Contains("SlotId: \"001\"", EngineHost.Look());
+		EngineHost.Drag("001", 0, 20000);
 		EngineHost.Hold("100");
 		Play.Tap("Yes");
 		Assert.Null(SaveDataManager.Instance.GetSaveData(99));

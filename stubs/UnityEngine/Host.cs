@@ -209,11 +209,11 @@ namespace UnityEngine
 
 		public static bool Hold(string name) => Press(name, 1.5f);
 
-		/// Drags across the object by dx pixels in five steps, with no click at the end.
-		public static bool Drag(string name, float dx) {
+		/// Drags across the object by dx pixels right and dy up in five steps, with no click at the end.
+		public static bool Drag(string name, float dx, float dy = 0) {
 			var g = Target(name);
 			if (g == null) return false;
-			var data = new PointerEventData { delta = new Vector2(dx / 5, 0) };
+			var data = new PointerEventData { delta = new Vector2(dx / 5, dy / 5) };
 			Send<IPointerDownHandler>(g, data, h => h.OnPointerDown(data));
 			Send<IBeginDragHandler>(g, data, h => h.OnBeginDrag(data));
 			for (int i = 0; i < 5; i++) {

@@ -114,7 +114,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class ScrollRect : MonoBehaviour
+	public class ScrollRect : MonoBehaviour, IDragHandler
 	{
 		public enum MovementType { Unrestricted, Elastic, Clamped }
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
@@ -133,6 +133,10 @@ namespace UnityEngine.UI
 				content.anchoredPosition = new Vector2(content.anchoredPosition.x, View.rect.height / 2 + (1 - value) * Mathf.Max(Range, 0));
 				onValueChanged.Invoke(new Vector2(0, value));
 			}
+		}
+		/// A drag up shows what lies below, up to the content's end.
+		public void OnDrag(PointerEventData data) {
+			if (Range > 0) verticalNormalizedPosition = Mathf.Clamp01(verticalNormalizedPosition - data.delta.y / Range);
 		}
 	}
 }
