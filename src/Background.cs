@@ -42,7 +42,7 @@ public class Background : MonoBehaviour {
 		Stop ();
 		bgName = bg;
 		targetPosition = new Vector2 (targetX, targetY);
-		coroutine = StartCoroutine (Draw (ResourceManager.LoadSprite (bg), new Vector2 (initialX, initialY), new Vector2 (targetX, targetY), fadeCount / 1000f, scrollCount / 1000f));
+		coroutine = StartCoroutine (Draw (ResourceManager.LoadSprite (bg), new Vector2 (initialX, initialY), targetPosition, fadeCount / 1000f, scrollCount / 1000f));
 	}
 
 	IEnumerator Draw (Sprite sprite, Vector2 from, Vector2 to, float fadeTime, float scrollTime) {

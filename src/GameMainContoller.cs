@@ -677,7 +677,7 @@ public class GameMainContoller : MonoBehaviour
         message = message.ApplyRules();
 
         messageWindow.AddMessage(message);
-        logWindow.UpdateLogWindow();
+        logWindow.AddLogMessage(message);
 
         WaitForInput();
     }

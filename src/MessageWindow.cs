@@ -61,10 +61,9 @@ public class MessageWindow : MonoBehaviour, ISkippableWait {
 		UpdateText ();
 	}
 
-	// 今のメッセージとログの最後の項目に追加する
+	// 今のメッセージに追加する
 	public void AddMessage (string message) {
 		currentMessageData.message += message;
-		game.logWindow.AddLogMessage (message);
 		isDisplaying = true;
 	}
 
