@@ -435,9 +435,9 @@ public class GameMainContoller : MonoBehaviour
         CancelToggles();
 
         // Quick save uses slot -2 and goes through the same busy check, so it does nothing while
-        // the script is idle.
+        // the script is idle, and then shows no balloon.
         OnPressSaveItem(-2);
-        quickSavePopupBalloon.Pop();
+        if (waitController.IsEnableProcess) quickSavePopupBalloon.Pop();
     }
 
     public void OnLongPressQuickSave()
@@ -921,10 +921,9 @@ public class GameMainContoller : MonoBehaviour
         AnimationObject obj;
         if (!animationObjectDictionary.TryGetValue(id, out obj))
         {
-            // If no slot is free, null is stored for the id and later draws with that id do
-            // nothing until the dictionary is cleared.
+            // If no slot is free, the id is not stored and the draw does nothing.
             obj = animationObjects.FirstOrDefault(d => !d.IsEnable);
-            animationObjectDictionary.Add(id, obj);
+            if (obj != null) animationObjectDictionary.Add(id, obj);
         }
 
         if (obj != null)
@@ -941,6 +940,7 @@ public class GameMainContoller : MonoBehaviour
         if (animationObjectDictionary.TryGetValue(id, out obj))
         {
             obj.ClearObject();
+            animationObjectDictionary.Remove(id);
         }
     }
 
@@ -1098,7 +1098,10 @@ public class GameMainContoller : MonoBehaviour
                 waitController.isSelectWait = false;
             }
         });
-        SaveDataManager.Instance.SaveLocalData(-1, this);
+        if (StateManager.Instance.mode != StateManager.MODE.REPLAY)
+        {
+            SaveDataManager.Instance.SaveLocalData(-1, this);
+        }
     }
 
     public int SetSelectItem(string message)
@@ -1246,15 +1249,16 @@ public class GameMainContoller : MonoBehaviour
         }
 
         selectWindow.Load(br);
-        // A select that was open when saved is reopened, which also writes the autosave slot -1
-        // again.
-        if (selectWindow.IsSelectWait)
-        {
-            ShowSelect();
-        }
 
         film.Load(br);
 
         spriteCanvas.Load(br);
+
+        // A select that was open when saved is reopened, which also writes the autosave slot -1
+        // again, once the whole stage is restored.
+        if (selectWindow.IsSelectWait)
+        {
+            ShowSelect();
+        }
     }
 }

@@ -36,6 +36,7 @@ public class SoundManager : MonoBehaviour {
 		bgmVolumes = new float[bgmChannels.Length];
 		bgmMaxVolumes = new int[bgmChannels.Length];
 		seVolumes = new float[seChannels.Length];
+		seCoroutines = new Coroutine[seChannels.Length];
 		soundList = new Dictionary<string, AudioClip> ();
 	}
 
@@ -52,7 +53,7 @@ public class SoundManager : MonoBehaviour {
 		}
 		// bgmNames starts as null entries, so comparison goes from the bgm argument; a null bgm
 		// would throw here.
-		if (bgm.Equals (bgmNames [channel])) {
+		if (bgm.Equals (bgmNames [channel]) && bgmChannels [channel].isPlaying) {
 			// 既に同じBGMを再生している場合は、音量の変更のみ
 			ChangeVolumeOfBGM (channel, volume, count);
 			return;
@@ -234,9 +235,10 @@ public class SoundManager : MonoBehaviour {
 		bgmVolumes [channel] = toVolume;
 		while ((startTime + fadeCount > Time.time) && bgmChannels [channel].isPlaying) {
 			// bgmVolumesを直接設定すると、イントロ/ループの再生タイミング処理とぶつかるので、別に用意した変数で行う
-			_SetBGMVolume (channel, Mathf.Lerp (fromVolume, toVolume, (Time.time - startTime) / fadeCount) * ConfigManager.Instance.GetBGMVolume ());
+			_SetBGMVolume (channel, Mathf.Lerp (fromVolume, toVolume * ConfigManager.Instance.GetBGMVolume (), (Time.time - startTime) / fadeCount));
 			yield return null;
 		}
+		_SetBGMVolume (channel, toVolume * ConfigManager.Instance.GetBGMVolume ());
 	}
 
 	// BGMVolumeが変更になった時に呼ばれる
@@ -278,8 +280,13 @@ public class SoundManager : MonoBehaviour {
 			soundList.Add (se, clip);
 		}
 
-		// Assumes the load returned a clip; a failed load is cached and would fail here on every
-		// call.
+		// A failed load is cached as null, and the sound is not played.
+		if (clip == null) {
+			return;
+		}
+		if (seCoroutines [channel] != null) {
+			StopCoroutine (seCoroutines [channel]);
+		}
 		clip.LoadAudioData ();
 		seChannels [channel].clip = clip;
 		seChannels [channel].loop = false;
@@ -314,7 +321,10 @@ public class SoundManager : MonoBehaviour {
 			return;
 		}
 
-		StartCoroutine (FadeOutSECoroutine (channel, count));
+		if (seCoroutines [channel] != null) {
+			StopCoroutine (seCoroutines [channel]);
+		}
+		seCoroutines [channel] = StartCoroutine (FadeOutSECoroutine (channel, count));
 	}
 
 	// SEをフェードアウトするコルーチン
@@ -375,4 +385,5 @@ public class SoundManager : MonoBehaviour {
 	private int[] bgmMaxVolumes;
 	private float[] seVolumes;
 	private Coroutine[] bgmCoroutines;
+	private Coroutine[] seCoroutines;
 }

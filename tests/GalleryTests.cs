@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -79,6 +80,18 @@ public class GalleryTests
 		Play.Run(3);
 		Assert.Contains("Start: \"Start\" [button]", EngineHost.Look());
 		Assert.Equal(StateManager.MODE.DEFAULT, StateManager.Instance.mode);
+		Assert.Null(SaveDataManager.Instance.GetSaveData(-1));
+	}
+
+	[Fact]
+	public void AChoiceInAReplayLeavesTheSuspendDataAlone() {
+		Play.Title();
+		File.WriteAllText(Path.Combine(EngineHost.ResourcesPath, "scripts", "replaychoice.txt"), "SetSelectItem \"A\", *a\nShowSelect\n*a\nSetMessage \"\", \"a\"\n");
+		StateManager.Instance.mode = StateManager.MODE.REPLAY;
+		StateManager.Instance.replayScript = "replaychoice";
+		SceneManager.LoadScene("GameMain", true);
+		Play.Run(1);
+		Assert.NotNull(EngineHost.Find("A"));
 		Assert.Null(SaveDataManager.Instance.GetSaveData(-1));
 	}
 }

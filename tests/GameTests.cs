@@ -182,4 +182,27 @@ public class GameTests
 		Assert.Equal(2, game.spriteCanvas.transform.localScale.x);
 		Assert.True(restored.IndexOf("chara/yuki_angry") < restored.IndexOf("chara/ken"));
 	}
+
+	[Fact]
+	public void SoundsAskedForAgainOnABusyChannelStillPlay() {
+		Game.Script("sounds", "PlayBGM 1, \"theme\", 128, 0\nPlayBGM 1, \"theme\", 128, 0\nPlaySE 2, \"none\", 128, 64\nPlaySE 2, \"theme\", 128, 64\n"
+			+ "FadeOutSE 2, 2000\nPlaySE 2, \"theme\", 128, 64\nSetWait 1500, false\nChangeVolumeOfBGM 1, 64, 0\nSetMessage \"\", \"a\"\n");
+		Assert.Contains("sound BGM1: sound/theme volume 0.80", EngineHost.Look());
+		Assert.Contains("sound SE2: sound/theme volume 0.80", EngineHost.Look());
+		Play.Run(1);
+		Assert.Contains("sound BGM1: sound/theme volume 0.40", EngineHost.Look());
+	}
+
+	[Fact]
+	public void AnAnimationIdKeepsItsOwnSlot() {
+		var game = Game.Start();
+		game.DrawAnimation(1, "anim/sparkle", 0, 0, 0, 0, false, 100);
+		game.DrawAnimation(2, "anim/sparkle", 0, 0, 0, 0, false, 100);
+		game.DrawAnimation(3, "anim/sparkle", 0, 0, 0, 0, false, 100);
+		game.DeleteAnimation(3);
+		game.DeleteAnimation(1);
+		game.DrawAnimation(4, "anim/sparkle", 100, 0, 0, 0, false, 100);
+		game.DrawAnimation(1, "anim/sparkle", -100, 0, 0, 0, false, 100);
+		Assert.Equal(100, game.animationObjects[0].transform.localPosition.x);
+	}
 }
