@@ -13,8 +13,6 @@ public class ConfigItem : MonoBehaviour {
 	public Slider slider;
 	public Image sliderHandle;
 	public Toggle toggle;
-	private static Dictionary<string,int> dr;
-	private static Dictionary<string,int> ds;
 	/// <summary>
 	/// Waits a frame before reading config, and another before enabling handlers, so the value
 	/// changes made by Initialize do not write back or trigger saves.
